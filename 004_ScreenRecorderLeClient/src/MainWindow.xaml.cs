@@ -21,7 +21,7 @@ using ScreenRecorderLeClient.Classes.ABTest;
 using ScreenRecorderLeClient.Classes.ABTest.Price;
 using ScreenRecorderLeClient.Classes.ABTest.SemData;
 using ScreenRecorderLeClient.Classes.LocatConfig;
-using ScreenRecorderLeClient.Classes.BelviLixHelp;
+using BelviLixAnalysisHelp = ScreenRecorderLeClient.Classes.NetPowHelp.NetPowAnalysisHelp;
 using ScreenRecorderLeClient.ViewModels;
 using ScreenRecorderLeClient.Views;
 using ScreenRecorderLeClient.Views.Tools;
@@ -107,8 +107,8 @@ public partial class MainWindow : Window
             //是否是新用户
             var isNew = SettingConfigSingletonProvider.GetInstance.IsFirst;
             //启动上报
-            var installTime = Utils.GetInstallTime();
-            var updateTime = Utils.GetUpdateTime();
+            var installTime = ViewModels.Toast.ToastTool.GetInstallDateTime();
+            var updateTime = ViewModels.Toast.ToastTool.GetUpdateDateTime();
             var abTest = new ABTest();
             abTest.SureDelegate += ActiveShowAction;
             abTest.PriceDelegate += VIPPriceDelegateAction;
@@ -158,8 +158,8 @@ public partial class MainWindow : Window
         //是否是新用户
         var isNew = SettingConfigSingletonProvider.GetInstance.IsFirst;
         //启动上报
-        var installTime = Utils.GetInstallTime();
-        var updateTime = Utils.GetUpdateTime();
+        var installTime = ViewModels.Toast.ToastTool.GetInstallDateTime();
+        var updateTime = ViewModels.Toast.ToastTool.GetUpdateDateTime();
         var abTest = new ABTest();
         abTest.SureDelegate += ActiveShowAction;
         abTest.PriceDelegate += VIPPriceDelegateAction;

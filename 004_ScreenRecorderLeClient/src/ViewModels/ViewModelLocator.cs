@@ -35,6 +35,7 @@ namespace ScreenRecorderLeClient.ViewModels
             SimpleIoc.Default.Register<FileItemViewModel>();
             SimpleIoc.Default.Register<VideoEditViewModel>();
             SimpleIoc.Default.Register<ViewModels.VideoEditing.OverrideMediaElement>();
+            SimpleIoc.Default.Register<ViewModels.VideoEditing.OverrideSlider>();
         }
 
         public DoubleElevenViewModel DoubleElevenVM

@@ -322,7 +322,7 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
                 // The signature is the MD5 of the secret followed by the exact body text. The same
                 // jsonStr is sent below, so building the body again separately would break the
                 // signature.
-                string app_sign = Utils.GetMD5WithString(secret_key + jsonStr);
+                string app_sign = ViewModels.Toast.ToastTool.GetMD5WithString(secret_key + jsonStr);
                 Req.Headers["App-Key"] = app_key;
                 Req.Headers["App-Sign"] = app_sign;
                 byte[] bs = Encoding.UTF8.GetBytes(jsonStr);

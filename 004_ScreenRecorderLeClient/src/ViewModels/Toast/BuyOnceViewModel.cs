@@ -25,6 +25,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using Msg = GalaSoft.MvvmLight.Messaging;
+using DataFormat = RestSharp.DataFormat;
 
 namespace ScreenRecorderLeClient.ViewModels.Toast
 {
@@ -603,7 +604,7 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
                             RestRequest restRequest = new RestRequest(PaymentConfig.CreatePaymentUrl, Method.POST, DataFormat.Json);
                             // Sends install and update times as two "yyyy-MM-dd HH:mm:ss" stamps
                             // joined by "-".
-                            string installDateTime = Utils.GetInstallDateTime().ToString("yyyy-MM-dd HH:mm:ss") + "-" + Utils.GetUpdateDateTime().ToString("yyyy-MM-dd HH:mm:ss");
+                            string installDateTime = ToastTool.GetInstallDateTime().ToString("yyyy-MM-dd HH:mm:ss") + "-" + ToastTool.GetUpdateDateTime().ToString("yyyy-MM-dd HH:mm:ss");
                             string price = SelectedProduct.ThisProduct.price.ToString();
                             // The charged price is taken from the displayed Price text when it
                             // carries "￥", so the order matches what is shown.

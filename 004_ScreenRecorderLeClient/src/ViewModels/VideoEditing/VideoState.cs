@@ -1,0 +1,9 @@
+namespace ScreenRecorderLeClient.ViewModels.VideoEditing
+{
+    public enum VideoState
+    {
+        Play,
+        Pause,
+        Stop
+    }
+}
