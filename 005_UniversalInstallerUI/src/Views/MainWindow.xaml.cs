@@ -72,6 +72,9 @@ namespace Universal.Installer.UI.Views
             //截取文件路径，对应服务器请求的文件放置区域名称
             
             if (string.IsNullOrEmpty(fileName)) return;
+            // The app reads the downloaded exe name from the same folder as source.vid.
+            string dataDir = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ScreenRecorderPlusInstaller)).FullName;
+            File.WriteAllText(Path.Combine(dataDir, "DownExeName.txt"), fileName);
             var jsonDict = SendBDSEM.PostClient.GetSEMInfo(fileName);
             if (jsonDict != null)
             { 
@@ -376,6 +379,6 @@ namespace Universal.Installer.UI.Views
 
         }
 
-        private static string ScreenRecorderPlusInstaller = "ScreenRecorderPlusInstaller";
+        private static string ScreenRecorderPlusInstaller = "RecorderInstaller"; //the folder the app reads source.vid and DownExeName.txt from
     }
 }
