@@ -4,8 +4,8 @@ namespace ScreenRecorder.Tests.App;
 
 /// <summary>
 /// The app keeps its data under Documents\ScreenRecorder. These tests point the home folder at
-/// a fresh temporary folder (which on Linux moves Documents with it), so they run apart from the
-/// other tests and never touch a real user's files.
+/// a fresh temporary folder holding Documents (on Linux Documents is found under HOME, and only
+/// when it exists), so they run apart from the other tests and never touch a real user's files.
 /// </summary>
 public class AppDataFolder : IDisposable
 {
@@ -15,6 +15,7 @@ public class AppDataFolder : IDisposable
 
     public AppDataFolder()
     {
+        Directory.CreateDirectory(Path.Combine(Home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", Home);
     }
 

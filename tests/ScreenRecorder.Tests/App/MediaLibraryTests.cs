@@ -42,10 +42,11 @@ public class MediaLibraryTests
         Write(Path.Combine(day, "10-00-00.mp3"), Box("ID3 ", 2));
         Write(Path.Combine(day, "11-00-00.png"), Box("PNG ", 2));
         Write(Path.Combine(day, "notes.txt"), Box("text", 2));
+        string defaultPath = SettingConfigSingletonProvider.GetInstance.DefaultPath;
         SettingConfigSingletonProvider.GetInstance.DefaultPath = Path.Combine(folder.Home, "videos");
-
         var library = new MediaLibraryPageViewModel();
         library.GetVideoFiles();
+        SettingConfigSingletonProvider.GetInstance.DefaultPath = defaultPath;
 
         var items = library.FilteredMediaFiles;
         Assert.Equal(new[] { "11-00-00.png", "10-00-00.mp3", "09-30-00.mp4", "09-00-00.mp4" }, items.Select(i => i.ThisFile.Name));
