@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Torlavex.AppBase.Account;
-using Torlavex.Common.TorlavexDev;
 using Torlavex.Models.App;
 using Torlavex.Server;
 using Torlavex.Server.Models;
@@ -109,7 +108,7 @@ namespace Torlavex.AppBase.EvritraAccount.Helpers
                 return Preparation.Stop(EvritraDeviceVipMigrationStatus.NotEvritraAccount);
             if (string.IsNullOrWhiteSpace(current.Id) || string.IsNullOrWhiteSpace(current.LoginId))
                 return Preparation.Stop(EvritraDeviceVipMigrationStatus.InvalidAccount);
-            if (_account.GetAccount(AccountType.Evritra_mid.ToString()) == null)
+            if (_account.GetAccount(AccountType.EvritraDevice.ToString()) == null)
                 return Preparation.Stop(EvritraDeviceVipMigrationStatus.DeviceAccountNotRegistered);
 
             var target = CopyTarget(current);
@@ -303,7 +302,7 @@ namespace Torlavex.AppBase.EvritraAccount.Helpers
 
         private static bool ValidDevice(User user)
         {
-            return user != null && user.AccountType == AccountType.Evritra_mid
+            return user != null && user.AccountType == AccountType.EvritraDevice
                 && !user.OfflineTime.HasValue && !string.IsNullOrWhiteSpace(user.Id)
                 && !string.IsNullOrWhiteSpace(user.LoginId)
                 && !string.IsNullOrWhiteSpace(user.Token);

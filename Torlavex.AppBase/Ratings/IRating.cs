@@ -1,0 +1,8 @@
+namespace Torlavex.AppBase.Ratings
+{
+    /// <summary>A store's page where the user rates the app.</summary>
+    public interface IRating
+    {
+        void OpenRatingWindow();
+    }
+}
