@@ -16,7 +16,7 @@ namespace Torlavex.AppBase.EmailAccount.Helpers
     {
         internal static readonly OverseasDeviceVipMigrationProvider Instance = new OverseasDeviceVipMigrationProvider();
 
-        public AccountType SourceAccountType { get; } = AccountType.GOverseasDevice;
+        public AccountType SourceAccountType { get; } = AccountType.Device;
 
         public bool CanShow(IAccountManager accountManager)
         {
@@ -30,8 +30,8 @@ namespace Torlavex.AppBase.EmailAccount.Helpers
                    user.IsVip &&
                    !user.IsTrialVip &&
                    user.OfflineTime is null &&
-                   accountManager.GetAccount(AccountType.GOverseasDevice.ToString()) is not null &&
-                   accountManager.GetAccount(AccountType.GOverseasVip.ToString()) is IAccount account &&
+                   accountManager.GetAccount(AccountType.Device.ToString()) is not null &&
+                   accountManager.GetAccount(AccountType.Email.ToString()) is IAccount account &&
                    !account.IsDeviceAccount();
         }
 
@@ -80,14 +80,14 @@ namespace Torlavex.AppBase.EmailAccount.Helpers
         {
             if (accountManager is null) return false;
             // When the target account is already signed in, nothing more is needed.
-            if (accountManager.IsLogin && accountManager.User?.AccountType == AccountType.GOverseasVip) return true;
-            if (accountManager.GetAccount(AccountType.GOverseasVip.ToString()) is not IAccount account || account.IsDeviceAccount()) return false;
+            if (accountManager.IsLogin && accountManager.User?.AccountType == AccountType.Email) return true;
+            if (accountManager.GetAccount(AccountType.Email.ToString()) is not IAccount account || account.IsDeviceAccount()) return false;
             try
             {
-                if (!await accountManager.LoginWithAccountNameAsync(AccountType.GOverseasVip.ToString(), owner)) return false;
+                if (!await accountManager.LoginWithAccountNameAsync(AccountType.Email.ToString(), owner)) return false;
                 // A successful login call alone isn't trusted; the current user must actually be
                 // the VIP account.
-                return accountManager.IsLogin && accountManager.User?.AccountType == AccountType.GOverseasVip;
+                return accountManager.IsLogin && accountManager.User?.AccountType == AccountType.Email;
             }
             catch
             {
@@ -98,7 +98,7 @@ namespace Torlavex.AppBase.EmailAccount.Helpers
         public async Task<DeviceVipMigrationOutcome> ShowMigrationAsync(IAccountManager accountManager, Window owner)
         {
             OverseasDeviceVipMigrationResult result = await accountManager.ShowOverseasDeviceVipMigrationAsync(owner);
-            if (result.Success) return DeviceVipMigrationOutcome.Migrated;
+            if (result.Success) return DeviceVipMigrationOutcome.Completed;
             // A pending migration is deferred instead of failed.
             return result.Status == OverseasDeviceVipMigrationStatus.Pending
                 ? DeviceVipMigrationOutcome.Deferred
