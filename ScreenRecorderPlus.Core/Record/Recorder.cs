@@ -155,8 +155,10 @@ namespace ScreenRecorderPlus.Core.Record
                 StopSegment();
                 StopAudio();
                 JoinPart();
-                AddChnneItem(CurrentFilePath, RecordMillisencond - ChangeVoiceChanneTimes);
-                ChangeVoiceChanneTimes = RecordMillisencond;
+                // One reading of the clock, so the listed part ends where the next one starts.
+                long now = RecordMillisencond;
+                AddChnneItem(CurrentFilePath, now - ChangeVoiceChanneTimes);
+                ChangeVoiceChanneTimes = now;
                 part++;
                 CurrentFilePath = PartPath();
                 StartAudio();
