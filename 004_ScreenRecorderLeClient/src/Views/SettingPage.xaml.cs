@@ -155,6 +155,10 @@ namespace ScreenRecorderLeClient.Views
             }
 
             CameraHelper.ShowCamera();
+            // Kept so unchecking closes it; closing it by hand unchecks the box.
+            cameraWindow = new Camera.CameraWindow();
+            cameraWindow.Closed += (s, a) => { cameraWindow = null; CameaClose(); };
+            cameraWindow.Show();
 
         }
 
