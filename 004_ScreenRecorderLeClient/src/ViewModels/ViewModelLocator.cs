@@ -115,7 +115,7 @@ namespace ScreenRecorderLeClient.ViewModels
         /// <summary>
         /// Unregistering drops the cached instances. After re-registering, the next getter call
         /// builds a new VideoEditViewModel and OverrideMediaElement instead of reusing the old
-        /// ones.
+        /// ones, and undo starts from an empty history.
         /// </summary>
         public static void ReRegisterVideoEditViewModel()
         {
@@ -123,6 +123,7 @@ namespace ScreenRecorderLeClient.ViewModels
             SimpleIoc.Default.Register<ScreenRecorderLeClient.ViewModels.VideoEditing.VideoEditViewModel>();
             SimpleIoc.Default.Unregister<ScreenRecorderLeClient.ViewModels.VideoEditing.OverrideMediaElement>();
             SimpleIoc.Default.Register<ScreenRecorderLeClient.ViewModels.VideoEditing.OverrideMediaElement>();
+            TransactionManager.Instance.Clear();
         }
 
 

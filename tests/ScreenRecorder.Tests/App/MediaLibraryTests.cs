@@ -63,6 +63,10 @@ public class MediaLibraryTests
 
         library.IsAllCheckedCommand.Execute(null);
         Assert.True(library.SelectedFileCount);
+        // Unchecking one item clears the select-all box, which leaves the other items checked.
+        library.OnlyOneUnchecked = true;
+        library.IsAllUncheckedCommand.Execute(null);
+        Assert.True(items.All(i => i.IsChecked));
         library.IsAllUncheckedCommand.Execute(null);
         Assert.False(items.Any(i => i.IsChecked));
     }

@@ -40,5 +40,11 @@ public class TransactionManagerTests
         Assert.Equal(new[] { "cut 1", "delete" }, log);
         history.Undo();
         Assert.Equal(new[] { "cut 1" }, log);
+
+        // A new editing session starts without the last one's history.
+        history.Clear();
+        history.Redo();
+        history.Undo();
+        Assert.Equal(new[] { "cut 1" }, log);
     }
 }

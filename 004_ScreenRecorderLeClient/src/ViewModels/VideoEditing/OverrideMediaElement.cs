@@ -57,6 +57,8 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                 ApplyState();
             };
             MediaEnded += (s, e) => SetCurrentValue(StateProperty, VideoState.Stop);
+            // The timer would keep a closed editor's player alive.
+            Unloaded += (s, e) => timer.Stop();
             timer.Tick += (s, e) =>
             {
                 ticking = true;

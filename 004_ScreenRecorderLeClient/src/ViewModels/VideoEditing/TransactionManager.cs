@@ -46,6 +46,15 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             redoStack.Push(t);
         }
 
+        /// <summary>
+        /// Forgets the history, whose edits belong to an editor that is gone.
+        /// </summary>
+        public void Clear()
+        {
+            undoStack.Clear();
+            redoStack.Clear();
+        }
+
         public void Redo()
         {
             if (redoStack.Count == 0)

@@ -1,4 +1,5 @@
 using System.Windows;
+using ScreenRecorderLeClient.ViewModels;
 
 namespace ScreenRecorderLeClient.Views.Tools
 {
@@ -10,6 +11,9 @@ namespace ScreenRecorderLeClient.Views.Tools
         public RepairVideoWindow()
         {
             this.InitializeComponent();
+            // The view model sets its result once the repair has run and its outcome was shown.
+            var repair = (RepairWindowViewModel)DataContext;
+            repair.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(repair.DialogResult)) DialogResult = repair.DialogResult; };
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
