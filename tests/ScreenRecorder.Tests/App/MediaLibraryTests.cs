@@ -46,6 +46,12 @@ public class MediaLibraryTests
         SettingConfigSingletonProvider.GetInstance.DefaultPath = Path.Combine(folder.Home, "videos");
         var library = new MediaLibraryPageViewModel();
         library.GetVideoFiles();
+        // After a recording, the newest file is marked new and the list rebuilt, as
+        // MainWindowViewModel.ShowWindowBottom does; the mark survives the rebuild.
+        library.FilteredMediaFiles[0].NewFilePrompt();
+        library.ReloadUI();
+        Assert.Equal(new[] { true, false, false, false }, library.FilteredMediaFiles.Select(i => i.IsNew));
+        library.GetVideoFiles();
         SettingConfigSingletonProvider.GetInstance.DefaultPath = defaultPath;
 
         var items = library.FilteredMediaFiles;

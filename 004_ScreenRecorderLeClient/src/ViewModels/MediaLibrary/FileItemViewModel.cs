@@ -21,6 +21,9 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
         /// </summary>
         public static string RepairVideoPath { get; set; }
 
+        // The file last marked new; a rebuilt list (ReloadUI loads each item) marks it again.
+        private static string newFilePath;
+
         public FileInfo ThisFile { get; set; }
 
         public MediaFileType MediaType { get; set; }
@@ -66,12 +69,14 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
         public void Load()
         {
             DisplayName = ThisFile.Name;
+            IsNew = ThisFile.FullName == newFilePath;
             ThisFile.Refresh();
             IsBroken = MediaType == MediaFileType.Video && (ThisFile.Length == 0 || (IsMp4(ThisFile.Extension) && !HasMoovBox(ThisFile)));
         }
 
         public void NewFilePrompt()
         {
+            newFilePath = ThisFile.FullName;
             IsNew = true;
         }
 
