@@ -115,6 +115,8 @@ public partial class MainWindow : Window
             // Both handlers are attached before ABRouleConfig runs, so any callback it raises
             // while configuring is received.
             abTest.ABRouleConfig();
+            // The SEM channels read their reporting config from the file the A/B download wrote.
+            SemDataGet();
 
             var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             var service = PaymentConfig.ServicesPlatform.ToString();
@@ -164,6 +166,7 @@ public partial class MainWindow : Window
         abTest.SureDelegate += ActiveShowAction;
         abTest.PriceDelegate += VIPPriceDelegateAction;
         abTest.ABRouleConfig();
+        SemDataGet();
 
         var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         var service = PaymentConfig.ServicesPlatform.ToString();

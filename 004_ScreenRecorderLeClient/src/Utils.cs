@@ -106,8 +106,8 @@ namespace ScreenRecorderLeClient
         }
 
         /// <summary>
-        /// Posts the feedback as a form to the address in App.config ("FeedbackUrl") and returns the
-        /// HTTP status code, "200" when the server took it.
+        /// Posts the feedback as a form to the address in App.config ("FeedbackUrl") and returns
+        /// "200", the answer FeedbackWindow takes as sent, once the server took it.
         /// </summary>
         public static string SendFeedBack2Server(string feedback, string contact, string appName, string edition)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the billing and sign-in library (ScreenRecorderPlus.EasyPay): its windows, built in code.
 using System.Windows;
 using System.Windows.Controls;
+using GalaSoft.MvvmLight.Messaging;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.LySDK;
 
@@ -47,6 +48,9 @@ public class VipWindow : Window
         var panel = EasyPayWindow.Setup(this);
         panel.Children.Add(new TextBlock { Text = "此版本不提供购买。", Margin = new Thickness(0, 0, 0, 12) });
         EasyPayWindow.AddButton(panel, "确定", Close);
+        // Tells the app the user has entered the VIP page; the app decides whether its first-entry
+        // promotion is due and shows it over this window.
+        Loaded += (s, e) => Messenger.Default.Send<Window>(this, "FirstEnterVIP");
     }
 }
 
