@@ -667,6 +667,8 @@ namespace ScreenRecorderLeClient.ViewModels
                                 }).GetResultAsync<bool>();
                                 if (!IsConfigLimit)
                                 {
+                                    // Hotkeys and the floating window take starts again.
+                                    IsStartHotKey = false;
                                     return;
                                 }
                             }
@@ -687,6 +689,7 @@ namespace ScreenRecorderLeClient.ViewModels
                             }).GetResultAsync<bool>();
                             if (!IsConfigLimit)
                             {
+                                IsStartHotKey = false;
                                 return;
                             }
                         }

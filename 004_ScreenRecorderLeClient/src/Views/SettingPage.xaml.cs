@@ -62,6 +62,9 @@ namespace ScreenRecorderLeClient.Views
             // Handlers are attached only after the stored values are shown. Setting SelectedIndex
             // or IsChecked above would otherwise fire them and send analytics and saves for values
             // the user never changed.
+            // The language change re-runs this without a sender; attaching again would double every
+            // handler, the language one included, at each change.
+            if (sender == null) return;
             comboBoxFPS.SelectionChanged += comboBoxFPS_SelectionChanged;
             comboBoxDefinition.SelectionChanged += comboBoxDefinition_SelectionChanged;
             comboBoxLanguage.SelectionChanged += comboBoxLanguage_SelectionChanged;

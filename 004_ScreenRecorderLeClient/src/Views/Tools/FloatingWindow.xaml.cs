@@ -286,6 +286,8 @@ namespace ScreenRecorderLeClient.Views.Tools
                 ViewSingletonProvider.GetInstance.DrawingBoard.ShowInTaskbar = false;
                 ViewSingletonProvider.GetInstance.DrawingBoard.Topmost = true;
                 ViewSingletonProvider.GetInstance.DrawingBoard.Show();
+                // The pressed pen shows until it is clicked.
+                this.imgPen.Visibility = Visibility.Hidden;
             }
         }
         private void imgPenPressed_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
