@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Windows.Media.Imaging;
 
 namespace ScreenRecorderLeClient
 {
@@ -81,23 +80,6 @@ namespace ScreenRecorderLeClient
             {
                 return code.GetGraphic(pixelsPerModule);
             }
-        }
-
-        /// <summary>
-        /// Frozen copy of the bitmap that WPF can show from any thread.
-        /// </summary>
-        public static BitmapImage BitmapToBitmapImage(Bitmap bmp)
-        {
-            var stream = new MemoryStream();
-            bmp.Save(stream, ImageFormat.Png);
-            stream.Position = 0;
-            var image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = stream;
-            image.EndInit();
-            image.Freeze();
-            return image;
         }
 
         public static bool IsMailFormat(string s)

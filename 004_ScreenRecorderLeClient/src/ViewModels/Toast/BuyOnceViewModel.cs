@@ -651,7 +651,7 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
                             {
                                 string tradeNo = response.Data.data.tradeNo;
                                 System.Drawing.Bitmap bitmap = Utils.JalsatecCode(response.Data.data.tradeUrl, 20);
-                                SelectedProduct.WechatQRSource = (ImageSource)Utils.BitmapToBitmapImage(bitmap);
+                                SelectedProduct.WechatQRSource = (ImageSource)EasyPayHelper.BitmapToBitmapImage(bitmap);
                                 // The trade number is kept in PaymentConfig.OrderNumber for later
                                 // use.
                                 PaymentConfig.OrderNumber = tradeNo;
