@@ -228,10 +228,10 @@ public partial class MainWindow : Window
     {
         try
         {
-            // Only the ElnorioL and SEM platforms report conversions; every other platform sends
-            // nothing.
-            if (PaymentConfig.ServicesPlatform == PayServicesPlatform.ElnorioL ||
-                PaymentConfig.ServicesPlatform == PayServicesPlatform.SEM)
+            // Only the Baidu (SERVICES_V1) and 360 (SERVICES_V2) platforms report conversions;
+            // every other platform sends nothing.
+            if (PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V1 ||
+                PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V2)
             {
                 BelviLixAnalysisHelp.SendSEMAnalyData(obj, false);
                 var keyValueLists = new List<KeyValuePair<string, object>>();
@@ -602,8 +602,8 @@ public partial class MainWindow : Window
             new LinkService().Link("https://wj.qq.com/s2/10279950/8bc6/");
         }
 
-        // Both branches report a Feedback conversion, which ReportSemBD sends only on ElnorioL or
-        // SEM.
+        // Both branches report a Feedback conversion, which ReportSemBD sends only on SERVICES_V1
+        // or SERVICES_V2.
         ReportSemBD(BDConvertType.Feedback);
     }
 
@@ -692,9 +692,9 @@ public partial class MainWindow : Window
     {
         try
         {
-            // Cloud config is fetched only on the ElnorioL and SEM platforms.
-            if (PaymentConfig.ServicesPlatform == PayServicesPlatform.ElnorioL ||
-                PaymentConfig.ServicesPlatform == PayServicesPlatform.SEM) GetCloudConfig();
+            // Cloud config is fetched only on the SERVICES_V1 and SERVICES_V2 platforms.
+            if (PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V1 ||
+                PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V2) GetCloudConfig();
         }
         catch (Exception e1)
         {
@@ -715,10 +715,15 @@ public partial class MainWindow : Window
                 if (counts < 4 && SemHelp.config_dic == null)
                 {
                     SemHelp.CompletDownConfigFile();
-                    // Each attempt also sends an Active conversion, so one call can send up to
-                    // three.
-                    BelviLixAnalysisHelp.SendSEMAnalyData(BDConvertType.Active,
-                        SettingConfigSingletonProvider.GetInstance.IsFirstActive);
+                    // Each attempt sends an Active conversion until one has gone out (click data
+                    // with a landing page); that is kept, so later attempts and starts send none.
+                    var settings = SettingConfigSingletonProvider.GetInstance;
+                    var model = BelviLixAnalysisHelp.SendSEMAnalyData(BDConvertType.Active, settings.IsFirstActive);
+                    if (!settings.IsFirstActive && !string.IsNullOrEmpty(model?.orginUrl))
+                    {
+                        settings.IsFirstActive = true;
+                        settings.SaveConfig();
+                    }
                 }
                 else
                 {
