@@ -1,5 +1,5 @@
-using QRCoder;
 using ScreenRecorderPlus.Core.Configs;
+using ScreenRecorderPlus.EasyPay;
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
@@ -74,12 +74,7 @@ namespace ScreenRecorderLeClient
         /// </summary>
         public static Bitmap JalsatecCode(string text, int pixelsPerModule)
         {
-            using (var generator = new QRCodeGenerator())
-            using (QRCodeData data = generator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q))
-            using (var code = new QRCode(data))
-            {
-                return code.GetGraphic(pixelsPerModule);
-            }
+            return EasyPayHelper.TransCode(text, pixelsPerModule, -1);
         }
 
         public static bool IsMailFormat(string s)

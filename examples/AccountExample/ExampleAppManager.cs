@@ -15,10 +15,6 @@ namespace AccountExample
             AccountManager.RegisterOverseasDeviceAccount();
             AccountManager.RegisterEmailAccount();
             AccountManager.UseEmailAccount();
-
-            // After a paid order of a device user, offer to move its membership to the account.
-            AccountManager.EnableEvritraVipMigrationPrompt();
-            AccountManager.EnableOverseasVipMigrationPrompt();
         }
     }
 }

@@ -17,11 +17,6 @@ namespace Torlavex.AppBase.Account
             accountManager.RegisterAccount(AccountType.Device.ToString(), new OverseasDeviceAccount());
         }
 
-        public static void UseOverseasDeviceAccount(this IAccountManager accountManager)
-        {
-            accountManager.SetCurrentAccount(AccountType.Device.ToString());
-        }
-
         public static void SetTestOverseasDeviceId(this IAccountManager accountManager, string deviceId)
         {
             OverseasDeviceAccount.TestDeviceId = deviceId;

@@ -1,31 +1,22 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
+using ScreenRecorderPlus.Core.Utils;
 
 namespace ScreenRecorderLeClient.Classes
 {
     public static class Win32Helper
     {
-        private const int GWL_EXSTYLE = -20;
         private const int WS_EX_TRANSPARENT = 0x20;
         private const int WS_EX_LAYERED = 0x80000;
-
-        [DllImport("user32.dll")]
-        private static extern int GetWindowLong(IntPtr hwnd, int index);
-
-        [DllImport("user32.dll")]
-        private static extern int SetWindowLong(IntPtr hwnd, int index, int newStyle);
-
-        [DllImport("user32.dll")]
-        private static extern bool SetForegroundWindow(IntPtr hwnd);
 
         /// <summary>
         /// Lets mouse clicks pass through the window to what lies below it.
         /// </summary>
         public static void SetWindowExTransparent(IntPtr hwnd)
         {
-            SetWindowLong(hwnd, GWL_EXSTYLE, GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_TRANSPARENT | WS_EX_LAYERED);
+            User32.SetWindowLong(hwnd, User32.GWL_EXSTYLE,
+                (IntPtr)((long)User32.GetWindowLong(hwnd, User32.GWL_EXSTYLE) | WS_EX_TRANSPARENT | WS_EX_LAYERED));
         }
 
         /// <summary>
@@ -39,7 +30,7 @@ namespace ScreenRecorderLeClient.Classes
                 w.WindowState = WindowState.Normal;
             }
             w.Activate();
-            SetForegroundWindow(new WindowInteropHelper(w).Handle);
+            User32.SetForegroundWindow(new WindowInteropHelper(w).Handle);
         }
     }
 }

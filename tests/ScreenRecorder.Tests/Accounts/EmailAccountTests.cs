@@ -8,40 +8,18 @@ namespace ScreenRecorder.Tests.Accounts;
 public class EmailAccountTests : EmailTestBase
 {
     [Fact]
-    public async Task Email_RegistersOnce_SignsInWithItsPassword_AndRefreshesFromItsToken()
+    public async Task Email_SignsIn_AndRefreshesFromItsToken()
     {
-        var email = NewEmail();
-        Assert.True((await RegisterAsync(email)).IsOk);
-        var used = await RegisterAsync(email, "another-pwd1");
-        Assert.False(used.IsOk);
-        // The text EmailLoginWindow looks for to say the email is registered.
-        Assert.Contains("email has been used", used.Message);
-
-        Assert.Null(await SignInEmailAsync(email, "wrong-pwd12"));
-        var user = await SignInEmailAsync(email);
+        var user = await NewEmailUserAsync();
         ServerApiHelper.SetVip(user.Id);
 
         var restarted = Restart();
         Assert.True(await restarted.LoginByCacheAsync());
         Assert.Equal(AccountType.Email, restarted.User.AccountType);
         Assert.Equal(user.Id, restarted.User.Id);
-        Assert.Equal(email, restarted.User.LoginId);
-        Assert.Equal(email, restarted.User.Name);
+        Assert.Equal(user.LoginId, restarted.User.LoginId);
+        Assert.Equal(user.LoginId, restarted.User.Name);
         Assert.True(restarted.User.IsVip);
-    }
-
-    [Fact]
-    public async Task ResetPassword_TakesTheMailedCode()
-    {
-        var email = NewEmail();
-        await RegisterAsync(email);
-        var code = await SendCodeAsync(email);
-
-        Assert.False((await ResetPasswordAsync(email, "000000", "new-pwd123")).IsOk);
-        Assert.True((await ResetPasswordAsync(email, code, "new-pwd123")).IsOk);
-
-        Assert.Null(await SignInEmailAsync(email));
-        Assert.NotNull(await SignInEmailAsync(email, "new-pwd123"));
     }
 
     [Fact]

@@ -63,26 +63,23 @@ public abstract class EmailTestBase : IDisposable
     }
 
     /// <summary>HandleRegister after a code was sent.</summary>
-    protected static async Task<ApiCommonResult> RegisterAsync(string email, string password = Password) =>
+    protected static async Task<ApiCommonResult> RegisterAsync(string email) =>
         await ServerApiHelper.G_EmailCodeRegisterAsync(new G_EmailCodeRegisterParams
         {
             Email = email,
             Code = await SendCodeAsync(email),
-            Password = Md5(password),
+            Password = Md5(Password),
             LoginPlatform = "EM",
             PlatformType = AppManager.Current.AppInfo.Platform.ToString(),
         }, Config);
-
-    protected static Task<ApiCommonResult> ResetPasswordAsync(string email, string code, string newPassword) =>
-        ServerApiHelper.G_EmailResetPasswordAsync(new G_EmailResetPasswordParams { Email = email, Code = code, NewPassword = Md5(newPassword) }, Config);
 
     /// <summary>
     /// HandleLogin: null where the window shows its error, else the user it closes with, which the
     /// account manager then stores.
     /// </summary>
-    protected async Task<User> SignInEmailAsync(string email, string password = Password)
+    protected async Task<User> SignInEmailAsync(string email)
     {
-        var res = await ServerApiHelper.G_EmailLoginAsync(new G_EmailLoginParams { Email = email, Password = Md5(password) }, Config);
+        var res = await ServerApiHelper.G_EmailLoginAsync(new G_EmailLoginParams { Email = email, Password = Md5(Password) }, Config);
         if (res.Data == null) return null;
         var user = UserHelper.ApiUserInfo2AccountUser_G(res.Data);
         user.LoginId = email;

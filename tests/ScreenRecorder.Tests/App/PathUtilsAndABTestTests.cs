@@ -45,7 +45,7 @@ public class PathUtilsAndABTestTests
                 functions = new[]
                 {
                     new Dictionary<string, string> { { "functionCode", "0387" }, { "useNumber", "2" } },
-                    new Dictionary<string, string> { { "functionCode", "0388" } }
+                    new Dictionary<string, string> { { "functionCode", "0388" }, { "useNumber", "5" } }
                 }
             };
             Assert.Equal(2, PathUtils.GetFunctionOnces());

@@ -54,8 +54,8 @@ namespace ScreenRecorderLeClient.Classes.ABTest
         }
 
         /// <summary>
-        /// Uses of the single-save purchase the signed-in user has left; 0 when nobody is signed
-        /// in.
+        /// Uses of the single-save purchase (function "0387", the one each save takes a use from)
+        /// the signed-in user has left; 0 when nobody is signed in.
         /// </summary>
         public static int GetFunctionOnces()
         {
@@ -64,7 +64,8 @@ namespace ScreenRecorderLeClient.Classes.ABTest
             {
                 return 0;
             }
-            return functions.Sum(f => f.TryGetValue("useNumber", out string n) && int.TryParse(n, out int count) ? count : 0);
+            return functions.Where(f => f.TryGetValue("functionCode", out string code) && code == "0387")
+                .Sum(f => f.TryGetValue("useNumber", out string n) && int.TryParse(n, out int count) ? count : 0);
         }
 
         /// <summary>
