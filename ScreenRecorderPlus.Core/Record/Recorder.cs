@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,9 +20,10 @@ namespace ScreenRecorderPlus.Core.Record
     /// <summary>
     /// Records what RecordingConfig describes. ffmpeg captures the screen and the microphone; each
     /// pause ends its run, so a part is a row of segments joined when the part ends. System sound
-    /// is taken with WASAPI loopback into one wav per part (nothing is written while paused) and
-    /// mixed in at that join. A change of the default audio device ends the part: its file is
-    /// listed in ChanageVoiceList and the next part goes on in a new file.
+    /// is taken with WASAPI loopback into one wav per part, written only while a segment's ffmpeg
+    /// captures (or, with no ffmpeg, while recording), and mixed in at that join. A change of the
+    /// default audio device ends the part: its file is listed in ChanageVoiceList and the next part
+    /// goes on in a new file.
     /// </summary>
     public class Recorder : IMMNotificationClient
     {
@@ -30,7 +32,10 @@ namespace ScreenRecorderPlus.Core.Record
         private readonly Stopwatch clock = new Stopwatch();
         private readonly List<string> segments = new List<string>();
         private readonly string workDir = Path.Combine(Path.GetTempPath(), "ScreenRecorderPlus", Guid.NewGuid().ToString("N"));
-        private Process ffmpeg;
+        private volatile Process ffmpeg;
+        // The ffmpeg that has begun to capture; the sound follows it.
+        private volatile Process capturing;
+        private Action stopMarker;
         private int part;
         private string micName;
         private MMDeviceEnumerator devices;
@@ -58,6 +63,7 @@ namespace ScreenRecorderPlus.Core.Record
         private static bool Video => RecordingConfig.RecordMode != 2;
         private static bool SystemSound => RecordingConfig.AudioModel == 1 || RecordingConfig.AudioModel == 3;
         private static bool Mic => RecordingConfig.AudioModel >= 2;
+        private bool NoSegment => !Video && micName == null;
         // Audio is encoded at one rate (-ar 48000) in every part, so parts recorded on different
         // devices join by copying.
         private static string AudioCodec => RecordingConfig.RecordFormat == "mp3" ? "libmp3lame" : "aac";
@@ -79,6 +85,7 @@ namespace ScreenRecorderPlus.Core.Record
                 Status = RecordStatus.Recording;
                 StartSegment();
                 clock.Start();
+                if (RecordingConfig.IsShowMouseClickOrScroll && Video) MarkClicks();
             }
         }
 
@@ -113,6 +120,8 @@ namespace ScreenRecorderPlus.Core.Record
             {
                 bool started = Status == RecordStatus.Recording || Status == RecordStatus.Paused;
                 Status = RecordStatus.Stoped;
+                stopMarker?.Invoke();
+                stopMarker = null;
                 clock.Stop();
                 StopSegment();
                 StopAudio();
@@ -167,6 +176,13 @@ namespace ScreenRecorderPlus.Core.Record
             AudioDeviceChannelChange?.Invoke(deviceId);
         }
 
+        // A method of its own, so Windows Forms is loaded only when clicks are marked.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MarkClicks()
+        {
+            stopMarker = ClickMarker.Start(() => Status == RecordStatus.Recording).Stop;
+        }
+
         private string PartPath()
         {
             return Path.Combine(RecordingConfig.SavePath, RecordingConfig.SaveFileName + (part == 0 ? "" : "_" + part) + "." + RecordingConfig.RecordFormat);
@@ -174,28 +190,38 @@ namespace ScreenRecorderPlus.Core.Record
 
         private void StartSegment()
         {
-            if (!Video && micName == null) return;
+            if (NoSegment) return;
             string segment = Path.Combine(workDir, $"{part}-{segments.Count}.mkv");
             segments.Add(segment);
-            ffmpeg = FFmpegUtil.Start(CaptureArguments(micName, segment), true, false);
+            var started = FFmpegUtil.Start(CaptureArguments(micName, segment), true, true);
+            // Its first progress line says it captures: from then on the system sound is written,
+            // so the segment's sound starts with its picture.
+            started.ErrorDataReceived += (s, e) =>
+            {
+                if (e.Data != null && (e.Data.StartsWith("frame=") || e.Data.StartsWith("size="))) capturing = started;
+            };
+            ffmpeg = started;
+            started.BeginErrorReadLine();
         }
 
         private void StopSegment()
         {
-            if (ffmpeg == null) return;
+            var stopping = ffmpeg;
+            // The sound ends here, before ffmpeg stops capturing.
+            ffmpeg = null;
+            if (stopping == null) return;
             try
             {
                 // "q" makes ffmpeg finish the file.
-                ffmpeg.StandardInput.WriteLine("q");
-                ffmpeg.StandardInput.Flush();
+                stopping.StandardInput.WriteLine("q");
+                stopping.StandardInput.Flush();
             }
             catch (IOException)
             {
                 // It has ended already.
             }
-            if (!ffmpeg.WaitForExit(15000)) ffmpeg.Kill();
-            ffmpeg.Dispose();
-            ffmpeg = null;
+            if (!stopping.WaitForExit(15000)) stopping.Kill();
+            stopping.Dispose();
         }
 
         private void StartAudio()
@@ -214,7 +240,11 @@ namespace ScreenRecorderPlus.Core.Record
                 sound = new WaveFileWriter(Path.Combine(workDir, $"{part}.wav"), AudioProvider.WaveFormat);
                 AudioProvider.DataAvailable += (s, e) =>
                 {
-                    if (Status == RecordStatus.Recording) sound.Write(e.Buffer, 0, e.BytesRecorded);
+                    var running = ffmpeg;
+                    if (Status == RecordStatus.Recording && (NoSegment || (running != null && running == capturing)))
+                    {
+                        sound.Write(e.Buffer, 0, e.BytesRecorded);
+                    }
                 };
                 // Loopback hands over nothing while nothing plays; playing silence keeps the wav
                 // as long as the video.

@@ -9,6 +9,7 @@ namespace ScreenRecorderPlus.Core.Utils
         public const int WS_EX_TOOLWINDOW = 0x80;
         public const int SwNormal = 1;
         internal const int WM_HOTKEY = 0x0312;
+        internal const int WH_MOUSE_LL = 14;
 
         // A 64-bit process must use the Ptr entry points.
         public static IntPtr GetWindowLong(IntPtr hWnd, int index) =>
@@ -28,6 +29,17 @@ namespace ScreenRecorderPlus.Core.Utils
 
         [DllImport("user32.dll")]
         internal static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
+        internal delegate IntPtr HookProc(int code, IntPtr message, IntPtr data);
+
+        [DllImport("user32.dll")]
+        internal static extern IntPtr SetWindowsHookEx(int hookId, HookProc proc, IntPtr module, int threadId);
+
+        [DllImport("user32.dll")]
+        internal static extern bool UnhookWindowsHookEx(IntPtr hook);
+
+        [DllImport("user32.dll")]
+        internal static extern IntPtr CallNextHookEx(IntPtr hook, int code, IntPtr message, IntPtr data);
 
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
         private static extern IntPtr GetWindowLong32(IntPtr hWnd, int index);

@@ -44,11 +44,14 @@ namespace ScreenRecorderLeClient.Views.Tools
         public void StartRecordRegion()
         {
             spHint.Visibility = Visibility.Hidden;
+            // The grip is drawn inside the recorded rectangle.
+            ResizeMode = ResizeMode.CanResize;
         }
 
         public void EndRecordRegion()
         {
             spHint.Visibility = Visibility.Visible;
+            ResizeMode = ResizeMode.CanResizeWithGrip;
         }
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
