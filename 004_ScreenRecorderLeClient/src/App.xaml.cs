@@ -108,8 +108,8 @@ namespace ScreenRecorderLeClient
             finally
             {
                 // Runs whether or not reporting succeeded, so the app always shuts down after a
-                // non-UI-thread exception.
-                App.Current.Shutdown();
+                // non-UI-thread exception. Shutdown must run on the UI thread.
+                App.Current.Dispatcher.Invoke(() => App.Current.Shutdown());
             }
         }
 

@@ -656,9 +656,10 @@ namespace ScreenRecorderLeClient.ViewModels
                             try
                             {
 
-                                SaveTempFileToMedia();
+                                bool isSaved = SaveTempFileToMedia();
                                 EasyPayHelper.FunctionNumReduceHttpSend("0387");
-                                PathUtils.DeletVideoTempAllFile();
+                                // Files that could not be copied stay, to be offered again.
+                                if (isSaved) PathUtils.DeletVideoTempAllFile();
 
                                 // Cancelling the limit-settings dialog aborts the start. Nothing
                                 // has been recorded yet.
@@ -682,8 +683,7 @@ namespace ScreenRecorderLeClient.ViewModels
                         }
                         else if (EasyPayHelper.IsVip)
                         {
-                            SaveTempFileToMedia();
-                            PathUtils.DeletVideoTempAllFile();
+                            if (SaveTempFileToMedia()) PathUtils.DeletVideoTempAllFile();
                             bool IsConfigLimit = await HandyControl.Controls.Dialog.Show<ConfigRecordLimit>("MainWindow").Initialize<ConfigRecordLimitViweModel>(delegate (ConfigRecordLimitViweModel v)
                             {
                             }).GetResultAsync<bool>();
@@ -1373,7 +1373,8 @@ namespace ScreenRecorderLeClient.ViewModels
             }
             catch (Exception)
             {
-
+                // A failure after the dialogs above took the hotkeys must give them back.
+                IsStartHotKey = false;
                 try
                 {
                     // The fallback teardown runs only if a timer was created, i.e. only if
@@ -1911,10 +1912,10 @@ namespace ScreenRecorderLeClient.ViewModels
 
         /// <summary>
         /// Copies every temp recording into today's folder under DefaultPath. A file that already
-        /// exists there is skipped, not overwritten. Errors are swallowed, so a failure can leave a
-        /// partial copy set.
+        /// exists there is skipped, not overwritten. A failure can leave a partial copy set, and
+        /// gives false so the caller keeps the temp files.
         /// </summary>
-        public void SaveTempFileToMedia()
+        public bool SaveTempFileToMedia()
         {
             try
             {
@@ -1952,9 +1953,9 @@ namespace ScreenRecorderLeClient.ViewModels
             catch (Exception)
             {
 
-
+                return false;
             }
-
+            return true;
 
         }
 

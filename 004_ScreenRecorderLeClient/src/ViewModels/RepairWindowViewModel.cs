@@ -96,14 +96,16 @@ namespace ScreenRecorderLeClient.ViewModels
             info.RedirectStandardError = true;
             Process processer = new Process();
             processer.ErrorDataReceived += new DataReceivedEventHandler(FormatInfo);
+            processer.OutputDataReceived += new DataReceivedEventHandler(FormatInfo);
             // The tool takes the intact reference first and the broken file second. Both paths are
             // quoted so paths with spaces stay single arguments.
             info.Arguments = $"\"{validVedio}\" \"{brokenVedio}\" ";
             processer.StartInfo = info;
             processer.Start();
-            // Error output is read asynchronously and echoed by FormatInfo. WaitForExit then
-            // blocks the caller until the tool ends.
+            // Both outputs are read asynchronously and echoed by FormatInfo, so a full pipe never
+            // holds the tool up. WaitForExit then blocks the caller until the tool ends.
             processer.BeginErrorReadLine();
+            processer.BeginOutputReadLine();
             processer.WaitForExit();
             processer.Close();
             processer.Dispose();
@@ -118,7 +120,7 @@ namespace ScreenRecorderLeClient.ViewModels
             });
             if (fileInfo != null)
             {
-                Process.Start("Explorer.exe", $" /select, {fileInfo.FullName}");
+                Process.Start("Explorer.exe", $" /select, \"{fileInfo.FullName}\"");
             }
             else
             {

@@ -84,10 +84,10 @@ namespace ScreenRecorderLeClient.ViewModels
         {
             get
             {
-                // A new GUID key makes SimpleIoc build a separate instance on every read. Each
+                // SimpleIoc builds a separate instance on every read and keeps none of them. Each
                 // repair window therefore gets a fresh list of recordings and no earlier
                 // selection.
-                return ServiceLocator.Current.GetInstance<RepairWindowViewModel>(Guid.NewGuid().ToString());
+                return SimpleIoc.Default.GetInstanceWithoutCaching<RepairWindowViewModel>();
             }
         }
         public VideoEditViewModel VideoEditViewModel

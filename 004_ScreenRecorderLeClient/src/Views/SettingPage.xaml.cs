@@ -509,11 +509,12 @@ namespace ScreenRecorderLeClient.Views
             if (!string.IsNullOrWhiteSpace(tbTimeLimit.Text) && int.TryParse(tbTimeLimit.Text, out minutes) && minutes > canNotVip && !EasyPayHelper.IsVip)
                 tbTimeLimit.Text = canNotVip.ToString();
 
-            // Empty text, or a number beyond the int range, makes Convert.ToInt32 throw. The field
-            // and the limit then both reset to 0.
+            // Empty text, or a number beyond the int range in minutes or in milliseconds, makes
+            // Convert.ToInt32 or the checked product throw. The field and the limit then both
+            // reset to 0.
             try
             {
-                RecordingConfig.RecordMillisecondLimit = Convert.ToInt32(tbTimeLimit.Text) * 60 * 1000;
+                RecordingConfig.RecordMillisecondLimit = checked(Convert.ToInt32(tbTimeLimit.Text) * 60 * 1000);
             }
             catch (Exception)
             {

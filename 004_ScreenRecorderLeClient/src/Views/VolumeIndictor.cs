@@ -80,9 +80,10 @@ namespace ScreenRecorderLeClient.Views
                 // Slides the bar to the new value over 0.2 s instead of jumping, starting from
                 // wherever the bar currently is.
                 DoubleAnimation doubleAnimation = new DoubleAnimation((float)e.NewValue, new Duration(TimeSpan.FromSeconds(0.2)));
-                // Compose blends into any running animation, so rapid level updates stay smooth
-                // rather than restarting.
-                volumeBar.CurrentValueBar.BeginAnimation(ProgressBar.ValueProperty, doubleAnimation, HandoffBehavior.Compose);
+                // SnapshotAndReplace takes over from the running animation at its current value, so
+                // rapid level updates stay smooth, and the replaced clock is let go; composed
+                // clocks would pile up for as long as levels arrive.
+                volumeBar.CurrentValueBar.BeginAnimation(ProgressBar.ValueProperty, doubleAnimation, HandoffBehavior.SnapshotAndReplace);
             }
         }
         public override void OnApplyTemplate()

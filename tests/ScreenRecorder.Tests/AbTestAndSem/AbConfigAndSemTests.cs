@@ -2,10 +2,14 @@ using ScreenRecorder.Tests.App;
 using ScreenRecorderLeClient.Classes.ABTest;
 using ScreenRecorderLeClient.Classes.ABTest.Price;
 using ScreenRecorderLeClient.Classes.NetPowHelp;
+using ScreenRecorderLeClient.ViewModels.Toast;
 using ScreenRecorderPlus.EasyPay;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Xunit;
 
 namespace ScreenRecorder.Tests.AbTestAndSem;
@@ -55,6 +59,57 @@ public class AbConfigAndSemTests : IDisposable
         ab.DownloadFile(new Uri(Path.Combine(folder.Home, "missing.json")).AbsoluteUri, ABTest.locationPath);
         Assert.Equal(new[] { "b", "a", "b" }, new[] { EasyPayHelper.UsetRole, EasyPayHelper.AbRecordTrip, EasyPayHelper.AbEvritraVIPPrice });
         Assert.Equal("b", priceGroup);
+    }
+
+    // A server on this machine that answers each request with the start of a longer file, then
+    // breaks off.
+    private static string BreakingServer(int requests)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            for (int i = 0; i < requests; i++)
+            {
+                using var client = await listener.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream);
+                while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\n{\"TorritixZh\":"));
+            }
+            listener.Stop();
+        });
+        return $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/config.json";
+    }
+
+    [Fact]
+    public void ABrokenDownloadKeepsTheSavedCopiesAndReadsThemBack()
+    {
+        PaymentConfig.ServicesPlatform = PayServicesPlatform.TorritixZh;
+        string abConfig = "{\"abEvritraVIPPrice\":{\"isOpen\":\"0\"}}";
+        string priceConfig = "{\"TorritixZh\":{\"isOpen\":\"1\",\"price\":\"30\"}}";
+        File.WriteAllText(ABTest.locationPath, abConfig);
+        File.WriteAllText(ABPrice.locationPath, priceConfig);
+        EasyPayHelper.AbEvritraVIPPrice = null;
+        EasyPayHelper.AbPriceDic = null;
+        string url = BreakingServer(2);
+
+        new ABTest().DownloadFile(url, ABTest.locationPath);
+        Assert.Equal(abConfig, File.ReadAllText(ABTest.locationPath));
+        Assert.Equal("a", EasyPayHelper.AbEvritraVIPPrice);
+        new ABPrice().DownloadFile(url, ABPrice.locationPath);
+        Assert.Equal(priceConfig, File.ReadAllText(ABPrice.locationPath));
+        Assert.Equal("30", EasyPayHelper.AbPriceDic?["price"]);
+    }
+
+    [Fact]
+    public void APostThatGetsNoAnswerReportsTheNetworkError()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Assert.Throws<WebException>(() => ToastTool.SendHttpRequest($"http://127.0.0.1:{port}/", "a=1", "application/x-www-form-urlencoded"));
     }
 
     [Fact]

@@ -65,8 +65,8 @@ namespace ScreenRecorderLeClient.Classes.ABTest
         }
 
         /// <summary>
-        /// The local file is truncated before the first byte arrives; downLoadOver runs only after
-        /// the whole stream is copied.
+        /// The local file is replaced only once the whole file has arrived, and downLoadOver runs
+        /// after that; a broken download leaves the last good copy for the fallback below.
         /// </summary>
         public void DownloadFile(string url, string locationPath)
         {
@@ -74,15 +74,15 @@ namespace ScreenRecorderLeClient.Classes.ABTest
             try
             {
                 //请求下载文件
-                HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
 
                 long totalLength = response.ContentLength;//文件流的总大小
 
                 //获取响应流
-                Stream stream = response.GetResponseStream();
+                using Stream stream = response.GetResponseStream();
 
-                //创建本地文件写入流
-                Stream stream2 = new FileStream(locationPath, FileMode.Create);
+                // Collected in memory and written to the local file once complete.
+                using MemoryStream stream2 = new MemoryStream();
 
                 long size = 0;//已经下载的文件大小
                 byte[] bArr = new byte[1024];
@@ -98,6 +98,7 @@ namespace ScreenRecorderLeClient.Classes.ABTest
                 }
                 stream2.Close();
                 stream.Close();
+                File.WriteAllBytes(locationPath, stream2.ToArray());
                 downLoadOver();
 
             }

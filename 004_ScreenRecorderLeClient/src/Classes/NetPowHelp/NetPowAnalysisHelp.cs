@@ -42,8 +42,8 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
                     model = GetDownFileData();
                     string eventType = BDType2QH360Type(type);
                     // An empty event name means the type has no 360 mapping, so nothing is sent
-                    // for it.
-                    if (!string.IsNullOrEmpty(eventType) && !string.IsNullOrEmpty(model.qhclickid) && !isActive)
+                    // for it; without click data (null) there is nothing to send either.
+                    if (!string.IsNullOrEmpty(eventType) && model != null && !string.IsNullOrEmpty(model.qhclickid) && !isActive)
                     {
                         SendMsgToQH(model.qhclickid, eventType,model);
                     }
@@ -258,7 +258,8 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
             catch (WebException ex)
             {
                 // An HTTP error status still yields the server's response body, so callers see the
-                // platform's error message.
+                // platform's error message. Without a response the network error itself goes on.
+                if (ex.Response == null) throw;
                 return new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd();
             }
 

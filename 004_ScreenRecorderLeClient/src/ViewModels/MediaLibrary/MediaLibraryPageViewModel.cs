@@ -157,6 +157,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
             // marked IsFind, then the files in ScreenRecorderFiles under the configured default
             // path. Each group is added newest first, and the selection is reset.
             IsAllChecked = false;
+            SelectedFileCount = false;
             FilteredMediaFiles.Clear();
 
             var cachePath = PathUtils.CreateFileDirectoryIfNeed("ScreenRecorderFindFiles_temp");
@@ -302,6 +303,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
         {
             //刷新UI，更新视图数据
             IsAllChecked = false;
+            SelectedFileCount = false;
             FilteredMediaFiles.Clear();
             var lists = new List<FileInfo>();
             ScreenRecorderPlus.Core.Utils.Utils.Director(Path.Combine(ScreenRecorderPlus.Core.Configs.SettingConfigSingletonProvider.GetInstance.DefaultPath, "ScreenRecorderLeClient", "ScreenRecorderFiles"), lists);

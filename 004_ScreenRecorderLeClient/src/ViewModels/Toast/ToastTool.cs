@@ -180,6 +180,9 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
             {
                 //错误信息获取
                 string str="";
+                // Without a response (timeout, name lookup, refused connection) the network error
+                // itself goes to the caller.
+                if (e.Response == null) throw;
                 // The server's error body becomes the message of a plain Exception, so callers see
                 // the body text but not the status code.
                 using (WebResponse res = e.Response)

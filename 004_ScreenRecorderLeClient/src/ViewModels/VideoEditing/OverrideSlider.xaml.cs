@@ -859,8 +859,8 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                         TimeSpan EndCutTime = TimeSpan.FromMilliseconds(TotallyVideoRange.First().EndCutPosition.CutValue - TotallyVideoRange.First().StartCutPosition.CutValue);
                         var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, StartCutTime, EndCutTime, outputPath);
                         ServiceLocator.Current.GetInstance<VideoEditViewModel>().IsShowVideoEditView = isFinallyExportSuccess;
+                        return isFinallyExportSuccess;
                     }
-                    return true;
                 }
                return false;
             }

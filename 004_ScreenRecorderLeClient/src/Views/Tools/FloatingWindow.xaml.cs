@@ -259,19 +259,19 @@ namespace ScreenRecorderLeClient.Views.Tools
 
         private void imgPause_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            // The icons swap before the hotkey check, so they change even when the call is
-            // skipped.
+            // The icons swap only when the call goes through, so they keep showing the recording
+            // state.
+            if (App.Locator.MainWindowViewModel.IsStartHotKey) return;
             this.imgPause.Visibility = Visibility.Collapsed;
             this.imgContinue.Visibility = Visibility.Visible;
-            if (App.Locator.MainWindowViewModel.IsStartHotKey) return;
             App.Locator.MainWindowViewModel.DoPauseRecord();
         }
 
         private void imgContinue_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            if (App.Locator.MainWindowViewModel.IsStartHotKey) return;
             this.imgPause.Visibility = Visibility.Visible;
             this.imgContinue.Visibility = Visibility.Collapsed;
-            if (App.Locator.MainWindowViewModel.IsStartHotKey) return;
             App.Locator.MainWindowViewModel.DoContinueRecord("悬浮窗");
         }
 

@@ -30,10 +30,12 @@ namespace ScreenRecorderLeClient.Views.Tools
         public PromotionOfPopups()
         {
             this.InitializeComponent();
+            // The properties raise no change notice, so they are filled before the bindings read
+            // them.
+            SetPromotionData();
             // The XAML bindings look up Promotions and PromotionsImage on this window, so the
             // window has to be its own DataContext.
             this.DataContext = this;
-            SetPromotionData();
         }
 
         public void SetPromotionData()

@@ -138,6 +138,12 @@ namespace ScreenRecorderLeClient.Views.Tools
             // 不允许超出上下边界
             if (this.Top + Height > System.Windows.Forms.SystemInformation.VirtualScreen.Height)
             {
+                // A frame taller than the screen area is shrunk the same way, so Top never goes
+                // below 0 and back.
+                if (System.Windows.Forms.SystemInformation.VirtualScreen.Height < Height)
+                {
+                    Height = System.Windows.Forms.SystemInformation.VirtualScreen.Height;
+                }
                 this.Top = System.Windows.Forms.SystemInformation.VirtualScreen.Height - Height;
             }
 

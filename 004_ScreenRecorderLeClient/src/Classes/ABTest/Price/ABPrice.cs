@@ -25,11 +25,12 @@ namespace ScreenRecorderLeClient.Classes.ABTest.Price
             try
             {
                 HttpWebRequest myReq = (HttpWebRequest)HttpWebRequest.Create(url);
-                HttpWebResponse httpWebResponse = (HttpWebResponse)myReq.GetResponse();
+                using HttpWebResponse httpWebResponse = (HttpWebResponse)myReq.GetResponse();
                 long totalBytes = httpWebResponse.ContentLength;
-                Stream s = httpWebResponse.GetResponseStream();
-                // FileMode.Create truncates any existing file before the new bytes arrive.
-                Stream stream = new FileStream(locationPath, FileMode.Create);
+                using Stream s = httpWebResponse.GetResponseStream();
+                // Collected in memory and written to the local file only once complete, so a
+                // broken download leaves the copy saved before for the fallback below.
+                using MemoryStream stream = new MemoryStream();
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
                 int osize = s.Read(by, 0, (int)by.Length);
@@ -41,6 +42,7 @@ namespace ScreenRecorderLeClient.Classes.ABTest.Price
                 }
                 stream.Close();
                 s.Close();
+                File.WriteAllBytes(locationPath, stream.ToArray());
 
                 downLoadOver();
             }
