@@ -72,6 +72,9 @@ namespace Universal.Installer.UI.SendBDSEM
             }
             catch (WebException e)
             {
+                // No answer at all (offline, name lookup failed): no text, which GetSEMInfo reads
+                // as no SEM data.
+                if (e.Response == null) return "";
                 return new StreamReader(((HttpWebResponse)e.Response).GetResponseStream(),
                    Encoding.GetEncoding("utf-8")).ReadToEnd();
             }
@@ -159,14 +162,18 @@ namespace Universal.Installer.UI.SendBDSEM
 
             try
             {
-                StreamReader streamReader = new StreamReader(((HttpWebResponse)req.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"));
+                // Closing the reader closes the response stream, which lets the connection go.
+                using StreamReader streamReader = new StreamReader(((HttpWebResponse)req.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"));
                 string result = streamReader.ReadToEnd();
                 return result;
             }
             catch (WebException e)
             {
-                return new StreamReader(((HttpWebResponse)e.Response).GetResponseStream(),
-                   Encoding.GetEncoding("utf-8")).ReadToEnd();
+                // Without a response the network error itself goes to SendEventToBaidu.
+                if (e.Response == null) throw;
+                using StreamReader errorReader = new StreamReader(((HttpWebResponse)e.Response).GetResponseStream(),
+                   Encoding.GetEncoding("utf-8"));
+                return errorReader.ReadToEnd();
             }
         }
 

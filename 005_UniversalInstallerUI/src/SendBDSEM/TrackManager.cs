@@ -39,10 +39,11 @@ namespace Universal.Installer.UI.SendBDSEM
 
 
         /// <summary>
-        /// async void lets callers fire and forget; every exception, including one from the awaited
-        /// step record, is swallowed here so installation is never interrupted.
+        /// The caller awaits it before it shuts down, so the step record is sent; every exception,
+        /// including one from the awaited step record, is swallowed here so installation is never
+        /// interrupted.
         /// </summary>
-        public static async void TrackInstallerInstalledSuccess()
+        public static async Task TrackInstallerInstalledSuccess()
         {
             try
             {

@@ -323,7 +323,7 @@ namespace Universal.Installer.UI.Views
 
         private void Bootstrapper_ApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
-            Dispatcher.Invoke(() =>
+            Dispatcher.Invoke(async () =>
             {
                 if (LaunchAction.Uninstall == Bootstrapper.Command.Action)
                 {
@@ -335,9 +335,14 @@ namespace Universal.Installer.UI.Views
 
                 if (LaunchAction.Install == Bootstrapper.Command.Action)
                 {
-                    if(InstallConfig.IsSendSEM == true)
-                    SendBDSEM.TrackManager.TrackInstallerInstalledSuccess();
-                    Process.Start(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "全能录屏大师.lnk"));
+                    // A failed or cancelled apply (a negative status) installed nothing: no success
+                    // is tracked and there is no shortcut to launch.
+                    if (e.Status >= 0)
+                    {
+                        if(InstallConfig.IsSendSEM == true)
+                        await SendBDSEM.TrackManager.TrackInstallerInstalledSuccess();
+                        Process.Start(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "全能录屏大师.lnk"));
+                    }
                     Dispatcher.InvokeShutdown();
                     this.Close();
                 }

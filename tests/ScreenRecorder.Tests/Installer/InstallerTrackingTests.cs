@@ -62,4 +62,17 @@ public class InstallerTrackingTests
         else
             Assert.Equal(failReason, parameters.GetProperty("failReason").GetString());
     }
+
+    // Offline, the SEM lookup gets no answer at all: it gives no text, which GetSEMInfo reads as
+    // no SEM data, instead of failing the window's Loaded handler.
+    [Fact]
+    public void ASemLookupThatGetsNoAnswerGivesNoText()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var get = typeof(PostClient).GetMethod("HTTPGetNormal", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Equal("", get.Invoke(null, new object[] { $"http://127.0.0.1:{port}/pull?fileName=a.exe" }));
+    }
 }
