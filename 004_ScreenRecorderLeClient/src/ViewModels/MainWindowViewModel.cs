@@ -1000,7 +1000,7 @@ namespace ScreenRecorderLeClient.ViewModels
             {
                 if (GetRecorder != null)
                 {
-                    if (GetRecorder != null && (GetRecorder != null && (GetRecorder.Status != RecordStatus.Nonstart || GetRecorder.Status != RecordStatus.Stoped)))
+                    if (GetRecorder != null && (GetRecorder != null && (GetRecorder.Status != RecordStatus.Nonstart && GetRecorder.Status != RecordStatus.Stoped)))
                     {
                         if (GetRecorder?.AudioProvider != null)
                         {
@@ -1446,11 +1446,13 @@ namespace ScreenRecorderLeClient.ViewModels
         /// </summary>
         private void SendVedioInfoDataBuriedPoint()
         {
+            // Taken now: the stop clears GetRecorder before the task may run.
+            var recorder = GetRecorder;
             Task task = new Task(() =>
             {
                 try
                 {
-                    TimeSpan timeSpan = TimeSpan.FromMilliseconds(GetRecorder.RecordMillisencond);
+                    TimeSpan timeSpan = TimeSpan.FromMilliseconds(recorder.RecordMillisencond);
                     if (timeSpan < TimeSpan.FromMinutes(1.0))
                     {
                         AnalysisServices.SendNewDataBuriedPoint("录屏-1分钟内视频", ViewSingletonProvider.GetInstance.GroupName);

@@ -284,9 +284,9 @@ namespace ScreenRecorderLeClient.Views
                 case Key.Escape:
                     CancelEditing(tbStartStopHotKey, SettingConfigSingletonProvider.GetInstance.StartStopHotKey);
                     break;
-                // While Alt is held, WPF reports Key.System and puts the real key in SystemKey.
-                // Alt alone only shows a placeholder. Any other key is saved with Alt as its only
-                // modifier.
+                // While Alt is held (and for F10), WPF reports Key.System and puts the real key in
+                // SystemKey. Alt alone only shows a placeholder. Any other key is saved with the
+                // modifiers actually held.
                 case Key.System:   //alt组合系统键（alt—tab切屏没有捕捉到）......
                     if (e.SystemKey == Key.LeftAlt || e.SystemKey == Key.RightAlt)
                     {
@@ -294,7 +294,7 @@ namespace ScreenRecorderLeClient.Views
                     }
                     else
                     {
-                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.StartStopHotKey, tbStartStopHotKey, e.SystemKey, Modifiers.Alt);
+                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.StartStopHotKey, tbStartStopHotKey, e.SystemKey, e.KeyboardDevice.Modifiers);
                     }
                     break;
                 default:
@@ -352,7 +352,7 @@ namespace ScreenRecorderLeClient.Views
                     }
                     else
                     {
-                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey, tbPauseContinueHotKey, e.SystemKey, Modifiers.Alt);
+                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey, tbPauseContinueHotKey, e.SystemKey, e.KeyboardDevice.Modifiers);
                     }
                     break;
                 default:
@@ -407,7 +407,7 @@ namespace ScreenRecorderLeClient.Views
                     }
                     else
                     {
-                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey, tbScreenshotHotKey, e.SystemKey, Modifiers.Alt);
+                        HotkeyEdited(SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey, tbScreenshotHotKey, e.SystemKey, e.KeyboardDevice.Modifiers);
                     }
                     break;
                 default:

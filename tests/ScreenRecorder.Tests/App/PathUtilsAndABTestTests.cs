@@ -80,7 +80,7 @@ public class PathUtilsAndABTestTests
     [Theory]
     [InlineData("{\"abUserRole\":{\"isOpen\":\"1\",\"ab_config\":[{\"a\":\"1\"}]}}", "ABTestUserRole.txt", "abUserRole", "b")]
     [InlineData("{\"abEvritraLimit\":{\"isOpen\":\"1\",\"ab_config\":[{\"c\":\"0.5\"},{\"d\":\"0.5\"}]}}", "ABTestUserRole.txt", "abEvritraLimit", "a")]
-    [InlineData("not json", "ABEvritraLimit.txt", "abEvritraLimit", "b")]
+    [InlineData("not json", "ABEvritraLimit.txt", "abEvritraLimit", "a")]
     public void FixedGroupsAndFallbacks(string config, string file, string key, string expected)
     {
         File.Delete(PathUtils.CreatUserRoleFilePath(file, ABTest.userRoleFoderName));

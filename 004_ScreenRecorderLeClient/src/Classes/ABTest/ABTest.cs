@@ -253,10 +253,10 @@ namespace ScreenRecorderLeClient.Classes.ABTest
             }
             catch (Exception)
             {
-                // Any failure here gives b to every test except abRecordTrip, so abEvritraLimit
-                // and abEvritraVIPPrice get b, not their usual a default.
+                // Any failure here gives each test its default: b for the user role, a for the
+                // others.
                 userRole = "b";
-                if (keyWord.Equals("abRecordTrip"))
+                if (keyWord.Equals("abRecordTrip") || keyWord.Equals("abEvritraLimit") || keyWord.Equals("abEvritraVIPPrice"))
                 {
                     userRole = "a";
                 }
@@ -458,9 +458,11 @@ namespace ScreenRecorderLeClient.Classes.ABTest
                     //下载失败，使用本地文件解析
                     string content = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "ABTest\\ScreenRecorderLeClient-ABTest.json", Encoding.UTF8);
 
-                    // Always parsed as abUserRole, so this fallback always yields b. It is saved
-                    // only when fileName is userRoleFileName.
-                    userRole = analyticalData(content, fileName, "abUserRole");
+                    // Parsed as the test the file belongs to, so each test gets its own group or
+                    // default.
+                    string keyWord = fileName == userShowTripFileName ? "abRecordTrip" : fileName == userEvritraLimitFileName ? "abEvritraLimit"
+                        : fileName == userEvritraVIPPriceFileName ? "abEvritraVIPPrice" : "abUserRole";
+                    userRole = analyticalData(content, fileName, keyWord);
                 }
             }
             catch (Exception)

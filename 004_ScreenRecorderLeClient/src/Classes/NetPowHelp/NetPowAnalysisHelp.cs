@@ -199,7 +199,7 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
         }
         /// <summary>
         /// Strings are quoted as they are, and numbers and other values use ToString. A null value
-        /// produces empty text.
+        /// is written as JSON null.
         /// </summary>
         private static string ToJson(object obj)
         {
@@ -211,7 +211,7 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
             else if (obj is List<object>)
                 json = ListToJson((List<object>)obj);
             else if (obj == null)
-                json = "";
+                json = "null";
             else
                 json = obj.ToString();
             return json;
@@ -250,7 +250,8 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
 
             try
             {
-                HttpWebResponse Resp = (HttpWebResponse)Req.GetResponse();
+                // Disposing the response lets its connection go.
+                using HttpWebResponse Resp = (HttpWebResponse)Req.GetResponse();
                 string message = new StreamReader(Resp.GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd();
 
                 return message;
@@ -260,7 +261,8 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
                 // An HTTP error status still yields the server's response body, so callers see the
                 // platform's error message. Without a response the network error itself goes on.
                 if (ex.Response == null) throw;
-                return new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd();
+                using WebResponse errorResp = ex.Response;
+                return new StreamReader(errorResp.GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd();
             }
 
 
@@ -336,7 +338,8 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
                     reqStream.Write(bs, 0, bs.Length);
                     reqStream.Close();
                 }
-                Console.WriteLine(new StreamReader(((HttpWebResponse)Req.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd());
+                using HttpWebResponse Resp = (HttpWebResponse)Req.GetResponse();
+                Console.WriteLine(new StreamReader(Resp.GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd());
             }
             catch (Exception ex)
             {
