@@ -519,7 +519,7 @@ namespace Torlavex.AppBase.EmailAccount
                     Email = email,
                     Code = code,
                     Password = md5,
-                    LoginPlatform = "EM",
+                    LoginPlatform = AccountType.Email.GetLoginPlatformString(),
                     PlatformType = AppManager.Current.AppInfo.Platform.ToString()
                 };
                 var apiResult = await ServerApiHelper.G_EmailCodeRegisterAsync(regParams,
