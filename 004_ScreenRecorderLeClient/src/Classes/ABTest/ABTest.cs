@@ -82,23 +82,23 @@ namespace ScreenRecorderLeClient.Classes.ABTest
                 using Stream stream = response.GetResponseStream();
 
                 // Collected in memory and written to the local file once complete.
-                using MemoryStream stream2 = new MemoryStream();
+                using MemoryStream memoryStream = new MemoryStream();
 
                 long size = 0;//已经下载的文件大小
                 byte[] bArr = new byte[1024];
-                int size2 = stream.Read(bArr, 0, bArr.Length);
-                while (size2 > 0)
+                int readCount = stream.Read(bArr, 0, bArr.Length);
+                while (readCount > 0)
                 {
-                    size = size2 + size;
+                    size = readCount + size;
 
                     //size表示已经下载的字节大小
 
-                    stream2.Write(bArr, 0, size2);
-                    size2 = stream.Read(bArr, 0, bArr.Length);
+                    memoryStream.Write(bArr, 0, readCount);
+                    readCount = stream.Read(bArr, 0, bArr.Length);
                 }
-                stream2.Close();
+                memoryStream.Close();
                 stream.Close();
-                File.WriteAllBytes(locationPath, stream2.ToArray());
+                File.WriteAllBytes(locationPath, memoryStream.ToArray());
                 downLoadOver();
 
             }
@@ -239,15 +239,15 @@ namespace ScreenRecorderLeClient.Classes.ABTest
 
             try
             {
-                Dictionary<object, object> deserializedAnchor = JsonConvert.DeserializeObject<Dictionary<object, object>>(textContent);
+                Dictionary<object, object> configDic = JsonConvert.DeserializeObject<Dictionary<object, object>>(textContent);
                 // Assigns only when fileName matches the file mapped from keyWord; otherwise the
                 // default above is returned and no file is written.
-                if (deserializedAnchor.ContainsKey(keyWord) && fileName.Equals(fileNameStr) == true)//开启了实验文件
+                if (configDic.ContainsKey(keyWord) && fileName.Equals(fileNameStr) == true)//开启了实验文件
                 {
-                    object anchorFoo;
-                    deserializedAnchor.TryGetValue(keyWord, out anchorFoo);
+                    object testConfig;
+                    configDic.TryGetValue(keyWord, out testConfig);
                     // Round-trips the untyped value through JSON to bind it to ABTestModel.
-                    ABTestModel model = JsonConvert.DeserializeObject<ABTestModel>(JsonConvert.SerializeObject(anchorFoo));//reads tags into model
+                    ABTestModel model = JsonConvert.DeserializeObject<ABTestModel>(JsonConvert.SerializeObject(testConfig));//reads tags into model
                     userRole = roleAssignments(model, fileName, keyWord);
                 }
             }
