@@ -33,12 +33,12 @@ namespace ScreenRecorderLeClient.Classes.ABTest.Price
                 using MemoryStream stream = new MemoryStream();
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
-                int osize = s.Read(by, 0, (int)by.Length);
-                while (osize > 0)
+                int readCount = s.Read(by, 0, by.Length);
+                while (readCount > 0)
                 {
-                    totalDownloadedByte = osize + totalDownloadedByte;
-                    stream.Write(by, 0, osize);
-                    osize = s.Read(by, 0, (int)by.Length);
+                    totalDownloadedByte = readCount + totalDownloadedByte;
+                    stream.Write(by, 0, readCount);
+                    readCount = s.Read(by, 0, by.Length);
                 }
                 stream.Close();
                 s.Close();
