@@ -72,17 +72,17 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
                 string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string recorderInstallPath = Path.Combine(localAppData, "RecorderInstaller");
                 string downconfigpath = Path.Combine(recorderInstallPath, "DownExeName.txt");
-                ABTestModel modeNull = new ABTestModel();
+                ABTestModel fallbackModel = new ABTestModel();
                 if (File.Exists(downconfigpath))
                 {
                     string content = File.ReadAllText(downconfigpath);
                     if (!string.IsNullOrEmpty(content))
                     {
-                        modeNull.downExeName = content;
+                        fallbackModel.downExeName = content;
                     }
                 }
 
-                return modeNull;
+                return fallbackModel;
             }
 
         }
@@ -126,9 +126,9 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
             string downconfigpath = Path.Combine(recorderInstallPath, "DownExeName.txt");
             // ReadAllText throws if either file is missing. Callers rely on an outer catch to
             // handle that.
-            string bdDownDtr = File.ReadAllText(vidsource);
+            string clickData = File.ReadAllText(vidsource);
             string downExeName = File.ReadAllText(downconfigpath);
-            return analyticalData(bdDownDtr, downExeName);
+            return analyticalData(clickData, downExeName);
 
         }
         /// <summary>
@@ -140,21 +140,21 @@ namespace ScreenRecorderLeClient.Classes.NetPowHelp
             string recorderInstallPath = Path.Combine(localAppData, "RecorderInstaller");
             string vidsource = Path.Combine(recorderInstallPath, "source.vid");
             string downconfigpath = Path.Combine(recorderInstallPath, "DownExeName.txt");
-            string bdDownDtr = File.ReadAllText(vidsource);
+            string clickData = File.ReadAllText(vidsource);
             string downExeName = File.ReadAllText(downconfigpath);
-            return analyticalData(bdDownDtr, downExeName);
+            return analyticalData(clickData, downExeName);
 
         }
         /// <summary>
         /// Returns null when the click text is empty or has no orginUrl, even if downExeName was
         /// supplied. A non-null result always has orginUrl set.
         /// </summary>
-        public static ABTestModel analyticalData(string bdDownDtr, string downExeName)
+        public static ABTestModel analyticalData(string clickData, string downExeName)
         {
 
-            if (!string.IsNullOrEmpty(bdDownDtr))
+            if (!string.IsNullOrEmpty(clickData))
             {
-                ABTestModel model = JsonConvert.DeserializeObject<ABTestModel>(bdDownDtr);
+                ABTestModel model = JsonConvert.DeserializeObject<ABTestModel>(clickData);
                 if (!string.IsNullOrEmpty(downExeName))
                 {
                     model.downExeName = downExeName;
