@@ -19,17 +19,17 @@ namespace ScreenRecorderLeClient.Classes
 
         public static Cursor CreateBmpCursor(System.Drawing.Bitmap bmp, uint xHotSpot, uint yHotSpot)
         {
-            IconInfo tmp;
+            IconInfo iconInfo;
 
             // If the icon info cannot be read, the standard arrow cursor is returned.
-            if (!NativeMethods.GetIconInfo(bmp.GetHicon(), out tmp)) return Cursors.Arrow;
+            if (!NativeMethods.GetIconInfo(bmp.GetHicon(), out iconInfo)) return Cursors.Arrow;
 
-            tmp.xHotspot = xHotSpot;
-            tmp.yHotspot = yHotSpot;
+            iconInfo.xHotspot = xHotSpot;
+            iconInfo.yHotspot = yHotSpot;
             // With fIcon false, CreateIconIndirect builds a cursor, which uses the hotspot; an
             // icon would ignore it.
-            tmp.fIcon = false;
-            return CursorInteropHelper.Create(NativeMethods.CreateIconIndirect(ref tmp));
+            iconInfo.fIcon = false;
+            return CursorInteropHelper.Create(NativeMethods.CreateIconIndirect(ref iconInfo));
         }
 
         public static Cursor CreateBmpCursor(Uri uri, uint xHotSpot, uint yHotSpot)
