@@ -88,8 +88,8 @@ namespace ScreenRecorderLeClient.Classes
                 // Only the part before the first dash is matched, so "zh-CN" is looked up as "zh".
                 // Contains matches any RegionCode that includes that text.
                 var region = value.Split('-')[0];
-                var languageMode = LanguageList.FirstOrDefault(item => item.RegionCode.Contains(region));
-                if (languageMode == null)
+                var languageModel = LanguageList.FirstOrDefault(item => item.RegionCode.Contains(region));
+                if (languageModel == null)
                 {
                     // An unknown region falls back to English.
                     _language = "en";
@@ -97,7 +97,7 @@ namespace ScreenRecorderLeClient.Classes
                     // set Language again, so this cannot recurse.
                     CurrentItem = _language;
                 }
-                else if (languageMode != CurrentItem)
+                else if (languageModel != CurrentItem)
                 {
                     CurrentItem = _language;
                 }
