@@ -11,17 +11,7 @@ namespace ScreenRecorderLeClient.Classes
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool enable = false;
-            if ((int)value >= 2)
-            {
-                enable = true;
-            }
-            else
-            {
-                enable = false;
-            }
-
-            return enable;
+            return (int)value >= 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
