@@ -31,7 +31,7 @@ namespace ScreenRecorderLeClient.Classes
 
             // Seconds to ticks: a tick is 100 ns, so a second is 10,000,000 ticks; 2.5 becomes
             // 25,000,000 ticks.
-            var timeSpan = TimeSpan.FromTicks(System.Convert.ToInt64(1000 * 1000 * 10 * (double)value));
+            var timeSpan = TimeSpan.FromTicks(System.Convert.ToInt64(TimeSpan.TicksPerSecond * (double)value));
 
             if (targetType == typeof(TimeSpan))
                 return timeSpan;
