@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Windows.Forms;
+using System.Windows.Input;
 using ScreenRecorder.Language;
 using ScreenRecorderPlus.Core.Utils;
 
@@ -49,7 +50,7 @@ namespace ScreenRecorderPlus.Core.Helpers.HotKeys
                 User32.UnregisterHotKey(HotkeyListener.Handle, Id);
             }
             registered = false;
-            key = 0;
+            key = (int)Keys.None;
             Modifiers = default;
         }
 
@@ -61,9 +62,9 @@ namespace ScreenRecorderPlus.Core.Helpers.HotKeys
                 return LanguageHelper.GetValue("None");
             }
             string text = "";
-            if ((Modifiers.Flags & 2) != 0) text += "Ctrl + ";
-            if ((Modifiers.Flags & 1) != 0) text += "Alt + ";
-            if ((Modifiers.Flags & 4) != 0) text += "Shift + ";
+            if ((Modifiers.Flags & (int)ModifierKeys.Control) != 0) text += "Ctrl + ";
+            if ((Modifiers.Flags & (int)ModifierKeys.Alt) != 0) text += "Alt + ";
+            if ((Modifiers.Flags & (int)ModifierKeys.Shift) != 0) text += "Shift + ";
             return text + Key;
         }
     }
