@@ -33,14 +33,14 @@ namespace ScreenRecorderPlus.Core.Helpers
             }
         }
 
-        internal static Process Start(string args, bool input, bool error)
+        internal static Process Start(string args, bool redirectInput, bool redirectError)
         {
             return Process.Start(new ProcessStartInfo(FFmpegPath, args)
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,
-                RedirectStandardInput = input,
-                RedirectStandardError = error
+                RedirectStandardInput = redirectInput,
+                RedirectStandardError = redirectError
             });
         }
 
