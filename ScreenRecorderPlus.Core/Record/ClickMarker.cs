@@ -22,7 +22,7 @@ namespace ScreenRecorderPlus.Core.Record
         private readonly Func<bool> recording;
         // Held here so the collector keeps the delegate the hook calls.
         private readonly User32.HookProc proc;
-        private readonly System.Windows.Forms.Timer hide = new System.Windows.Forms.Timer { Interval = 400 };
+        private readonly System.Windows.Forms.Timer hideTimer = new System.Windows.Forms.Timer { Interval = 400 };
         private IntPtr hook;
 
         private ClickMarker(Func<bool> recording)
@@ -36,9 +36,9 @@ namespace ScreenRecorderPlus.Core.Record
             Size = new Size(40, 40);
             // Only the ring is drawn; the rest of the window is see-through.
             BackColor = TransparencyKey = Color.Magenta;
-            hide.Tick += (s, e) =>
+            hideTimer.Tick += (s, e) =>
             {
-                hide.Stop();
+                hideTimer.Stop();
                 Hide();
             };
         }
@@ -106,8 +106,8 @@ namespace ScreenRecorderPlus.Core.Record
                 var pointer = Cursor.Position;
                 Location = new Point(pointer.X - Width / 2, pointer.Y - Height / 2);
                 Show();
-                hide.Stop();
-                hide.Start();
+                hideTimer.Stop();
+                hideTimer.Start();
             }
             return User32.CallNextHookEx(hook, code, message, data);
         }
