@@ -25,7 +25,7 @@ public class LanguageDictionaryTests
     [Fact]
     public void AllDictionariesHoldTheSameKeys()
     {
-        var dir = Path.Combine(RepoRoot(), "003_ScreenRecorderLanguage", "src", "Resources");
+        var dir = Path.Combine(RepoRoot(), "ScreenRecorder.Language", "Resources");
         XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
         var keySets = LanguageService.Instance.LanguageList.ToDictionary(
             l => l.RegionCode,
