@@ -104,8 +104,6 @@ public partial class MainWindow : Window
         {
             // 检查登陆状态
             EasyPayHelper.CheckLoginState();
-            //是否是新用户
-            var isNew = SettingConfigSingletonProvider.GetInstance.IsFirst;
             //启动上报
             var installTime = ViewModels.Toast.ToastTool.GetInstallDateTime();
             var updateTime = ViewModels.Toast.ToastTool.GetUpdateDateTime();
@@ -119,7 +117,6 @@ public partial class MainWindow : Window
             SemDataGet();
 
             var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            var service = PaymentConfig.ServicesPlatform.ToString();
             // Enum.Parse maps the payment platform to the analytics platform by member name; a
             // name with no match throws, and the catch below then skips every later step of this
             // sequence.
@@ -144,7 +141,7 @@ public partial class MainWindow : Window
             GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-启动",
                 ViewSingletonProvider.GetInstance.GroupName);
         }
-        catch (Exception e1)
+        catch (Exception)
         {
         }
     }
@@ -157,8 +154,6 @@ public partial class MainWindow : Window
     {
         // 检查登陆状态
         await EasyPayHelper.CheckLoginState();
-        //是否是新用户
-        var isNew = SettingConfigSingletonProvider.GetInstance.IsFirst;
         //启动上报
         var installTime = ViewModels.Toast.ToastTool.GetInstallDateTime();
         var updateTime = ViewModels.Toast.ToastTool.GetUpdateDateTime();
@@ -169,7 +164,6 @@ public partial class MainWindow : Window
         SemDataGet();
 
         var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-        var service = PaymentConfig.ServicesPlatform.ToString();
         BelviLixAnalysisManager.ReportAppLaunch(PaymentConfig.PACKAGE_NAME, version,
             (DataServicesPlatform)Enum.Parse(typeof(DataServicesPlatform),
                 PaymentConfig.ServicesPlatform.ToString()),
@@ -683,7 +677,7 @@ public partial class MainWindow : Window
         {
             GetCloudPriceConfig();
         }
-        catch (Exception e1)
+        catch (Exception)
         {
         }
     }
@@ -696,7 +690,7 @@ public partial class MainWindow : Window
             if (PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V1 ||
                 PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V2) GetCloudConfig();
         }
-        catch (Exception e1)
+        catch (Exception)
         {
         }
     }
