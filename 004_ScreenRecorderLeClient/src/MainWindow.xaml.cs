@@ -90,12 +90,12 @@ public partial class MainWindow : Window
     {
         // Runs the startup sequence on a thread-pool task so the constructor returns without
         // waiting for the login check or the analytics calls.
-        var t = new Task(async () => { DoLogin1Async(); });
+        var t = new Task(async () => { DoLoginSilently(); });
 
         t.Start();
     }
 
-    public void DoLogin1Async()
+    public void DoLoginSilently()
     {
         // Any exception ends the whole sequence silently, so the steps after the failing one (VIP
         // flag, price type, user info, exception reporting, launch point) are skipped for this
@@ -127,12 +127,12 @@ public partial class MainWindow : Window
                 EasyPayHelper.IsVip, true);
             EasyPayHelper.IsFirstEnterVIP = SettingConfigSingletonProvider.GetInstance.IsFirstActive;
             EasyPayHelper.PriceType = LocationConfig.GetDifferentExePriceBuess();
-            var adLsit = ABTest.HeaderDic();
+            var abHeaders = ABTest.HeaderDic();
             // Each A/B header pair is attached to the analytics user info for later events.
-            if (adLsit.Keys.Count > 0)
-                foreach (var k in adLsit.Keys)
+            if (abHeaders.Keys.Count > 0)
+                foreach (var k in abHeaders.Keys)
                 {
-                    var v = adLsit[k];
+                    var v = abHeaders[k];
                     BelviLixAnalysisManager.AddUserInfoKeyValue(k, v);
                 }
 
@@ -147,8 +147,8 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Same sequence as DoLogin1Async, but it awaits the login check and lets exceptions reach the
-    /// caller instead of swallowing them.
+    /// Same sequence as DoLoginSilently, but it awaits the login check and lets exceptions reach
+    /// the caller instead of swallowing them.
     /// </summary>
     public async Task DoLogin()
     {
@@ -171,11 +171,11 @@ public partial class MainWindow : Window
             EasyPayHelper.IsVip, true);
         EasyPayHelper.IsFirstEnterVIP = SettingConfigSingletonProvider.GetInstance.IsFirstActive;
         EasyPayHelper.PriceType = LocationConfig.GetDifferentExePriceBuess();
-        var adLsit = ABTest.HeaderDic();
-        if (adLsit.Keys.Count > 0)
-            foreach (var k in adLsit.Keys)
+        var abHeaders = ABTest.HeaderDic();
+        if (abHeaders.Keys.Count > 0)
+            foreach (var k in abHeaders.Keys)
             {
-                var v = adLsit[k];
+                var v = abHeaders[k];
                 BelviLixAnalysisManager.AddUserInfoKeyValue(k, v);
             }
 
@@ -213,12 +213,12 @@ public partial class MainWindow : Window
         Messenger.Default.Send("1", "CloseSaveVideoLimit");
     }
 
-    private void SendNewDataBuriedPoint(string obj)
+    private void SendNewDataBuriedPoint(string pointName)
     {
-        GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint(obj, ViewSingletonProvider.GetInstance.GroupName);
+        GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint(pointName, ViewSingletonProvider.GetInstance.GroupName);
     }
 
-    private void ReportSemBD(BDConvertType obj)
+    private void ReportSemBD(BDConvertType convertType)
     {
         try
         {
@@ -227,10 +227,10 @@ public partial class MainWindow : Window
             if (PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V1 ||
                 PaymentConfig.ServicesPlatform == PayServicesPlatform.SERVICES_V2)
             {
-                BelviLixAnalysisHelp.SendSEMAnalyData(obj, false);
+                BelviLixAnalysisHelp.SendSEMAnalyData(convertType, false);
                 var keyValueLists = new List<KeyValuePair<string, object>>();
                 // Types without a case still get the SEM send above but no custom event.
-                switch (obj)
+                switch (convertType)
                 {
                     case BDConvertType.Active:
                         keyValueLists.Add(new KeyValuePair<string, object>("Active", "1"));
@@ -508,9 +508,9 @@ public partial class MainWindow : Window
     {
         Show();
         // Show alone can leave the window behind others; the native calls bring it to the front.
-        var hand = new WindowInteropHelper(Application.Current.MainWindow).Handle;
-        User32.ShowWindowAsync(hand, 1);
-        User32.SetForegroundWindow(hand);
+        var handle = new WindowInteropHelper(Application.Current.MainWindow).Handle;
+        User32.ShowWindowAsync(handle, 1);
+        User32.SetForegroundWindow(handle);
     }
 
     private void ExitClick(object sender, RoutedEventArgs e)
@@ -588,8 +588,8 @@ public partial class MainWindow : Window
     {
         if (EnvironmentHelper.IsUWPEnvironment)
         {
-            var window1 = new FeedbackWindow();
-            window1.ShowDialog();
+            var feedbackWindow = new FeedbackWindow();
+            feedbackWindow.ShowDialog();
         }
         else
         {
