@@ -509,7 +509,7 @@ public partial class MainWindow : Window
         Show();
         // Show alone can leave the window behind others; the native calls bring it to the front.
         var handle = new WindowInteropHelper(Application.Current.MainWindow).Handle;
-        User32.ShowWindowAsync(handle, 1);
+        User32.ShowWindowAsync(handle, User32.SwNormal);
         User32.SetForegroundWindow(handle);
     }
 
