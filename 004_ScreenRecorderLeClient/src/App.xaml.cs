@@ -77,7 +77,7 @@ namespace ScreenRecorderLeClient
                 AnalysisServices.SendExceptionTrack(log.ToString());
                 #endregion
 
-                Exception ex = new Exception();
+                Exception ex;
                 // A thrown object that is not an Exception is wrapped, using its ToString text as
                 // the message.
                 if (e.ExceptionObject is Exception exx)
@@ -94,7 +94,7 @@ namespace ScreenRecorderLeClient
             {
                 AnalysisServices.SendExceptionTrack(ex.ToString());
 
-                Exception exception = new Exception();
+                Exception exception;
                 if (e.ExceptionObject is Exception exx)
                 {
                     exception = exx;
@@ -146,7 +146,7 @@ namespace ScreenRecorderLeClient
             // DataServicesPlatform. A missing key or unknown name throws here.
             string PackageChannel = ConfigurationManager.AppSettings["PackageChannel"].ToString();
             PaymentConfig.ServicesPlatform = (PayServicesPlatform)Enum.Parse(typeof(PayServicesPlatform), PackageChannel);
-            SettingConfigSingletonProvider.GetInstance.IsLenoveModel = PackageChannel.Equals("EvritraIntermodal") ? true : false;
+            SettingConfigSingletonProvider.GetInstance.IsLenoveModel = PackageChannel.Equals("EvritraIntermodal");
             SettingConfigSingletonProvider.GetInstance.ReadConfig();
             // Relies on ServicesPlatform having been set above.
             LanguageService.Instance.Language = PaymentConfig.IsTorlavexService ? "zh" : SettingConfigSingletonProvider.GetInstance.Language;//torlavex联名只支持中文
