@@ -245,25 +245,25 @@ namespace ScreenRecorderLeClient.Views
         /// Converts the WPF key to its virtual-key code, which the Windows Forms Keys enum shares,
         /// so both overloads store the same kind of key.
         /// </summary>
-        private void HotkeyEdited(Hotkey HotKeyModel, TextBox textBox, Key NewKey, Modifiers NewModifiers)
+        private void HotkeyEdited(Hotkey hotkey, TextBox textBox, Key newKey, Modifiers newModifiers)
         {
-            HotkeyEdited(HotKeyModel, textBox, (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(NewKey), NewModifiers);
+            HotkeyEdited(hotkey, textBox, (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(newKey), newModifiers);
         }
 
-        private void HotkeyEdited(Hotkey HotKeyModel, TextBox textBox, System.Windows.Forms.Keys NewKey, Modifiers NewModifiers)
+        private void HotkeyEdited(Hotkey hotkey, TextBox textBox, System.Windows.Forms.Keys newKey, Modifiers newModifiers)
         {
             AnalysisServices.SendNewDataBuriedPoint("录屏-设置页面-快捷键设置", ViewSingletonProvider.GetInstance.GroupName);
             // Applies the new combination to the live hotkey before it is stored.
-            HotKeyModel.Change(NewKey, NewModifiers);
+            hotkey.Change(newKey, newModifiers);
             // The config field is chosen by the TextBox name. Any box that is not start/stop or
             // pause/continue is stored as the screenshot hotkey.
             if (textBox.Name == nameof(tbStartStopHotKey))
-                SettingConfigSingletonProvider.GetInstance.HotKeyJson = JsonConvert.SerializeObject(new HotkeyModel(HotKeyModel.Key, HotKeyModel.Modifiers, true));
+                SettingConfigSingletonProvider.GetInstance.HotKeyJson = JsonConvert.SerializeObject(new HotkeyModel(hotkey.Key, hotkey.Modifiers, true));
             else if (textBox.Name == nameof(tbPauseContinueHotKey))
-                SettingConfigSingletonProvider.GetInstance.HotkeyJsonPauseResume = JsonConvert.SerializeObject(new HotkeyModel(HotKeyModel.Key, HotKeyModel.Modifiers, true));
+                SettingConfigSingletonProvider.GetInstance.HotkeyJsonPauseResume = JsonConvert.SerializeObject(new HotkeyModel(hotkey.Key, hotkey.Modifiers, true));
             else
-                SettingConfigSingletonProvider.GetInstance.HotkeyJsonScreenshots = JsonConvert.SerializeObject(new HotkeyModel(HotKeyModel.Key, HotKeyModel.Modifiers, true));
-            textBox.Text = HotKeyModel.ToString();
+                SettingConfigSingletonProvider.GetInstance.HotkeyJsonScreenshots = JsonConvert.SerializeObject(new HotkeyModel(hotkey.Key, hotkey.Modifiers, true));
+            textBox.Text = hotkey.ToString();
             SettingConfigSingletonProvider.GetInstance.SaveConfig();
         }
 
@@ -302,13 +302,13 @@ namespace ScreenRecorderLeClient.Views
                         HotkeyEdited(SettingConfigSingletonProvider.GetInstance.StartStopHotKey, tbStartStopHotKey, e.Key, e.KeyboardDevice.Modifiers);
                     else
                     {
-                        ModifierKeys Modifiers = e.KeyboardDevice.Modifiers;
+                        ModifierKeys modifiers = e.KeyboardDevice.Modifiers;
                         tbStartStopHotKey.Text = "";
-                        if (Modifiers.HasFlag(ModifierKeys.Control))
+                        if (modifiers.HasFlag(ModifierKeys.Control))
                             tbStartStopHotKey.Text += "Ctrl + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Alt))
+                        if (modifiers.HasFlag(ModifierKeys.Alt))
                             tbStartStopHotKey.Text += "Alt + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Shift))
+                        if (modifiers.HasFlag(ModifierKeys.Shift))
                             tbStartStopHotKey.Text += "Shift + ";
                         tbStartStopHotKey.Text += "...";
                     }
@@ -360,13 +360,13 @@ namespace ScreenRecorderLeClient.Views
                         HotkeyEdited(SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey, tbPauseContinueHotKey, e.Key, e.KeyboardDevice.Modifiers);
                     else
                     {
-                        ModifierKeys Modifiers = e.KeyboardDevice.Modifiers;
+                        ModifierKeys modifiers = e.KeyboardDevice.Modifiers;
                         tbPauseContinueHotKey.Text = "";
-                        if (Modifiers.HasFlag(ModifierKeys.Control))
+                        if (modifiers.HasFlag(ModifierKeys.Control))
                             tbPauseContinueHotKey.Text += "Ctrl + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Alt))
+                        if (modifiers.HasFlag(ModifierKeys.Alt))
                             tbPauseContinueHotKey.Text += "Alt + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Shift))
+                        if (modifiers.HasFlag(ModifierKeys.Shift))
                             tbPauseContinueHotKey.Text += "Shift + ";
                         tbPauseContinueHotKey.Text += "...";
                     }
@@ -415,13 +415,13 @@ namespace ScreenRecorderLeClient.Views
                         HotkeyEdited(SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey, tbScreenshotHotKey, e.Key, e.KeyboardDevice.Modifiers);
                     else
                     {
-                        ModifierKeys Modifiers = e.KeyboardDevice.Modifiers;
+                        ModifierKeys modifiers = e.KeyboardDevice.Modifiers;
                         tbScreenshotHotKey.Text = "";
-                        if (Modifiers.HasFlag(ModifierKeys.Control))
+                        if (modifiers.HasFlag(ModifierKeys.Control))
                             tbScreenshotHotKey.Text += "Ctrl + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Alt))
+                        if (modifiers.HasFlag(ModifierKeys.Alt))
                             tbScreenshotHotKey.Text += "Alt + ";
-                        if (Modifiers.HasFlag(ModifierKeys.Shift))
+                        if (modifiers.HasFlag(ModifierKeys.Shift))
                             tbScreenshotHotKey.Text += "Shift + ";
                         tbScreenshotHotKey.Text += "...";
                     }
@@ -446,13 +446,13 @@ namespace ScreenRecorderLeClient.Views
         private void ChangeFolder(object sender, MouseButtonEventArgs e)
         {
             AnalysisServices.SendNewDataBuriedPoint("录屏-设置页面-选择存储位置", ViewSingletonProvider.GetInstance.GroupName);
-            System.Windows.Forms.FolderBrowserDialog thePath = new System.Windows.Forms.FolderBrowserDialog();
-            thePath.ShowDialog();
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            folderDialog.ShowDialog();
             // The dialog result is ignored. A fresh dialog has an empty SelectedPath, so
             // cancelling ends here and leaves the path unchanged.
-            if (string.IsNullOrWhiteSpace(thePath.SelectedPath))
+            if (string.IsNullOrWhiteSpace(folderDialog.SelectedPath))
                 return;
-            tbFolder.Text = thePath.SelectedPath;
+            tbFolder.Text = folderDialog.SelectedPath;
             SettingConfigSingletonProvider.GetInstance.DefaultPath = tbFolder.Text;
             SettingConfigSingletonProvider.GetInstance.SaveConfig();
             // Refreshes the free-space figure for the new save folder.
