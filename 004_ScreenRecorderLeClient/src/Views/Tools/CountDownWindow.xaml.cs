@@ -45,12 +45,12 @@ namespace ScreenRecorderLeClient.Views.Tools
                 this.Close();
                 return;
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
-                hc.Stroke = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FDECEA"));
+                hc.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FDECEA"));
                 this.hc.IsPlaying = true;
                 this.tbNum.Text = this.countSecond.ToString();
-            }));
+            });
             this.countSecond--;
         }
     }
