@@ -47,8 +47,8 @@ namespace ScreenRecorderLeClient.Views.Tools
             }
             this.Dispatcher.Invoke(() =>
             {
-                hc.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FDECEA"));
-                this.hc.IsPlaying = true;
+                countDownRing.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FDECEA"));
+                this.countDownRing.IsPlaying = true;
                 this.tbNum.Text = this.countSecond.ToString();
             });
             this.countSecond--;
