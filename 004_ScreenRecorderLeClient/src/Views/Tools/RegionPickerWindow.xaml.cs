@@ -86,11 +86,11 @@ namespace ScreenRecorderLeClient.Views.Tools
             var wih = new WindowInteropHelper(this);
             // The OR keeps the existing extended style bits. The handle only exists once the
             // window is loaded.
-            int LongValue = (int) User32.GetWindowLong(wih.Handle, User32.GWL_EXSTYLE);
+            int exStyle = (int) User32.GetWindowLong(wih.Handle, User32.GWL_EXSTYLE);
 
             // A tool window is left out of the task switcher.
-            LongValue |= User32.WS_EX_TOOLWINDOW;
-            User32.SetWindowLong(wih.Handle, User32.GWL_EXSTYLE, (IntPtr)LongValue);
+            exStyle |= User32.WS_EX_TOOLWINDOW;
+            User32.SetWindowLong(wih.Handle, User32.GWL_EXSTYLE, (IntPtr)exStyle);
         }
 
         /// <summary>
