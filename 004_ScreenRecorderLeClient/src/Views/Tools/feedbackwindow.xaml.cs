@@ -24,16 +24,16 @@ namespace ScreenRecorderLeClient.Views.Tools
             {
                 this.contactBox.Text = contactStr;
             }
-            this.Loaded += this.MainWindow_Loaded;
-            this.Closed += this.MainWindow_Closed;
+            this.Loaded += this.FeedbackWindow_Loaded;
+            this.Closed += this.FeedbackWindow_Closed;
 
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void FeedbackWindow_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
-        private void MainWindow_Closed(object sender, System.EventArgs e)
+        private void FeedbackWindow_Closed(object sender, System.EventArgs e)
         {
         }
 
