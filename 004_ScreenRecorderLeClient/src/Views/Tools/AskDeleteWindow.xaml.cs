@@ -30,7 +30,7 @@ namespace ScreenRecorderLeClient.Views.Tools
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Delete_Click(object sender, RoutedEventArgs e)
         {
             // True tells the caller to go ahead with the delete.
             DialogResult = true;
@@ -41,7 +41,7 @@ namespace ScreenRecorderLeClient.Views.Tools
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
         }
