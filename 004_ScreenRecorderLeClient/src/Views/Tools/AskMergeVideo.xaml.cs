@@ -23,7 +23,7 @@ namespace ScreenRecorderLeClient.Views.Tools
             DialogResult = true;
         }
 
-        private void Minimum_Click(object sender, RoutedEventArgs e)
+        private void ContinueEditing_Click(object sender, RoutedEventArgs e)
         {
             // False keeps the video editing window open.
             DialogResult = false;
