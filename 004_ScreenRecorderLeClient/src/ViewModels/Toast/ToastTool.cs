@@ -21,13 +21,13 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
         public static DateTime GetUpdateDateTime()
         {
             //文件更新时间
-            DateTime t = System.IO.File.GetCreationTime(System.Windows.Forms.Application.ExecutablePath);
+            DateTime updateTime = System.IO.File.GetCreationTime(System.Windows.Forms.Application.ExecutablePath);
             // Returns the later of the executable's and the config file's creation times.
-            if (GetInstallDateTime() > t)
+            if (GetInstallDateTime() > updateTime)
             {
-                t = GetInstallDateTime();
+                updateTime = GetInstallDateTime();
             }
-            return t;
+            return updateTime;
         }
 
         /// <summary>
@@ -39,32 +39,31 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
             string path = ScreenRecorderPlus.EasyPay.Configs.PaymentConfig.newConfigPath;
             // For a missing file, File.GetCreationTime returns 1601-01-01, so a missing config
             // never wins over the executable time.
-            DateTime configTime = System.IO.File.GetCreationTime(path);
-            return configTime;
+            return System.IO.File.GetCreationTime(path);
         }
 
         /// <summary>
         /// 获取描述信息
         /// </summary>
-        /// <param name="dsp"></param>
+        /// <param name="platform"></param>
         /// <returns></returns>
-        public static String GetDescription(ScreenRecorderPlus.EasyPay.Classes.TorlaVex.PayServicesPlatform dsp)
+        public static String GetDescription(ScreenRecorderPlus.EasyPay.Classes.TorlaVex.PayServicesPlatform platform)
         {
-            string name = dsp.ToString();
-            // dsp must be a single named member. Otherwise ToString gives a name with no matching
-            // field, and GetField returns null.
-            object[] objs = dsp.GetType()
+            string name = platform.ToString();
+            // platform must be a single named member. Otherwise ToString gives a name with no
+            // matching field, and GetField returns null.
+            object[] attributes = platform.GetType()
             .GetField(name)
             .GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-            if (objs == null || objs.Length == 0)
+            if (attributes == null || attributes.Length == 0)
             {
                 return name;
             }
             else
             {
 
-                System.ComponentModel.DescriptionAttribute dn = (System.ComponentModel.DescriptionAttribute)objs[0];
-                return dn.Description;
+                System.ComponentModel.DescriptionAttribute attribute = (System.ComponentModel.DescriptionAttribute)attributes[0];
+                return attribute.Description;
             }
         }
 
@@ -88,14 +87,13 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
         {
             // Returns the first IPv4 unicast address in enumeration order, which can belong to a
             // loopback or inactive adapter. Returns null if no IPv4 address exists.
-            foreach (NetworkInterface item in NetworkInterface.GetAllNetworkInterfaces())
+            foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
-                IPInterfaceProperties adapterProperties = item.GetIPProperties();
-                UnicastIPAddressInformationCollection unicastIPAddressInformationCollection = adapterProperties.UnicastAddresses;
-                foreach (var item2 in unicastIPAddressInformationCollection)
+                IPInterfaceProperties adapterProperties = adapter.GetIPProperties();
+                foreach (var unicastAddress in adapterProperties.UnicastAddresses)
                 {
-                    if (item2.Address.AddressFamily == AddressFamily.InterNetwork)
-                        return item2.Address;
+                    if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetwork)
+                        return unicastAddress.Address;
                 }
             }
             return null;
@@ -109,9 +107,7 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
         {
             // Example: noncestr "ab", timestamp "100" and key k give
             // "noncestr=ab&timestamp=100&key=k". Its MD5 is returned as uppercase hex.
-            noncestr = "noncestr=" + noncestr + "&timestamp=" + timestamp + "&key=" + key;
-            var tempSign = GetMD5WithString(noncestr);
-            return tempSign.ToUpper();
+            return GetMD5WithString("noncestr=" + noncestr + "&timestamp=" + timestamp + "&key=" + key).ToUpper();
         }
 
         /// <summary>
@@ -172,14 +168,14 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
                 stream = new System.IO.StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
                 //响应读取
-                string rlt = stream.ReadToEnd();
+                string responseText = stream.ReadToEnd();
                 stream.Close();
-                return rlt;
+                return responseText;
             }
             catch (WebException e)
             {
                 //错误信息获取
-                string str="";
+                string errorBody="";
                 // Without a response (timeout, name lookup, refused connection) the network error
                 // itself goes to the caller.
                 if (e.Response == null) throw;
@@ -187,16 +183,15 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
                 // the body text but not the status code.
                 using (WebResponse res = e.Response)
                 {
-                    HttpWebResponse hre = (HttpWebResponse)res;
                     using (Stream s = res.GetResponseStream())
                     {
                         using (StreamReader reader = new StreamReader(s))
                         {
-                            str = reader.ReadToEnd();
+                            errorBody = reader.ReadToEnd();
                         }
                     }
                 }
-                throw new Exception(str);
+                throw new Exception(errorBody);
             }
             finally
             {
