@@ -111,16 +111,15 @@ namespace ScreenRecorderLeClient.ViewModels
             processer.Dispose();
 
             FileInfo brokenFile = new FileInfo(brokenVedio);
-            var fixedBrokenFile = brokenFile.Directory.EnumerateFiles("*fixed.*", SearchOption.AllDirectories).ToList();
             // The repaired file is the first match for "*fixed.*" in the broken file's folder or
             // its subfolders whose full path contains the broken file's name.
-            FileInfo fileInfo = brokenFile.Directory.EnumerateFiles("*fixed.*", SearchOption.AllDirectories).ToList().FirstOrDefault(v =>
+            FileInfo fixedFile = brokenFile.Directory.EnumerateFiles("*fixed.*", SearchOption.AllDirectories).ToList().FirstOrDefault(v =>
             {
                 return v.FullName.Contains(brokenFile.Name);
             });
-            if (fileInfo != null)
+            if (fixedFile != null)
             {
-                Process.Start("Explorer.exe", $" /select, \"{fileInfo.FullName}\"");
+                Process.Start("Explorer.exe", $" /select, \"{fixedFile.FullName}\"");
             }
             else
             {
