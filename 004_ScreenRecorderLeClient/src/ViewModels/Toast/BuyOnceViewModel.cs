@@ -341,8 +341,8 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
             // MVVM Light captures the current thread's dispatcher here, so this must run on the UI
             // thread before any CheckBeginInvokeOnUI call.
             DispatcherHelper.Initialize();
-            var task1 = new Task(DoLoaded);
-            task1.Start();
+            var loadTask = new Task(DoLoaded);
+            loadTask.Start();
 
             // 监听登录后的状态变化
             if (PaymentConfig.NPUser != null)
@@ -814,9 +814,9 @@ namespace ScreenRecorderLeClient.ViewModels.Toast
         /// Reacts only to the "1" payload from the "BritelinLogin" message. It re-checks status and
         /// closes with Result true when any function still has uses.
         /// </summary>
-        public void BritelinLoginAction(string statue) 
+        public void BritelinLoginAction(string status) 
         {
-            if ("1".Equals(statue))
+            if ("1".Equals(status))
             {
                 CheckPromotionStatus();
                 Dictionary<string, string>[] functions = PaymentConfig.NPUser.functions;
