@@ -816,22 +816,22 @@ namespace ScreenRecorderLeClient.ViewModels
                     break;
                 case 1:
                     RecordingConfig.RecordMode = 1;
-                    System.Drawing.Rectangle ss = ViewSingletonProvider.GetInstance.RegionPicker.GetRectangle();
+                    System.Drawing.Rectangle rect = ViewSingletonProvider.GetInstance.RegionPicker.GetRectangle();
                     // The picker rectangle is scaled by Utils.DpiRatio() into screen pixels, and
                     // the int cast drops the fraction. For example, 401 x 301 at a ratio of 1.25
                     // becomes 501 x 376.
-                    ss.X = (int)(ss.X * Utils.DpiRatio());
-                    ss.Y = (int)(ss.Y * Utils.DpiRatio());
-                    ss.Height = (int)(ss.Height * Utils.DpiRatio());
-                    ss.Width = (int)(ss.Width * Utils.DpiRatio());
+                    rect.X = (int)(rect.X * Utils.DpiRatio());
+                    rect.Y = (int)(rect.Y * Utils.DpiRatio());
+                    rect.Height = (int)(rect.Height * Utils.DpiRatio());
+                    rect.Width = (int)(rect.Width * Utils.DpiRatio());
                     // Height and width are rounded down to even values, because common video
                     // encoders with 4:2:0 chroma subsampling reject odd frame sizes. 501 x 376
                     // becomes 500 x 376. X and Y are not rounded.
-                    ss.Height = ss.Height - (ss.Height % 2);
-                    ss.Width = ss.Width - (ss.Width % 2);
+                    rect.Height = rect.Height - (rect.Height % 2);
+                    rect.Width = rect.Width - (rect.Width % 2);
 
 
-                    RecordingConfig.RecordRect = new System.Drawing.Rectangle(ss.X, ss.Y, ss.Width, ss.Height
+                    RecordingConfig.RecordRect = new System.Drawing.Rectangle(rect.X, rect.Y, rect.Width, rect.Height
 
                         );
                     // The region overlay switches to recording state only after its rectangle has
@@ -967,25 +967,25 @@ namespace ScreenRecorderLeClient.ViewModels
             }
         }
 
-        private void GetRecorder_MicSoundWaveChanged(float obj)
+        private void GetRecorder_MicSoundWaveChanged(float level)
         {
             // Invoke is synchronous, so the recorder's callback thread waits until the UI has
             // taken the value.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                MicWaveValue = obj;
+                MicWaveValue = level;
             }));
         }
 
-        private void GetRecorder_AudioSoundWaveChanged(float obj)
+        private void GetRecorder_AudioSoundWaveChanged(float level)
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                AudioWaveValue = obj;
+                AudioWaveValue = level;
             }));
         }
 
-        private void Recorder_AudioChannelChanged(string formID)
+        private void Recorder_AudioChannelChanged(string deviceId)
         {
             VoiceChannelTaskAsync();
         }
@@ -1029,11 +1029,11 @@ namespace ScreenRecorderLeClient.ViewModels
         }
 
 
-        public void VoiceFramListense(string eventName, long paramStr, long paramStr2)
+        public void VoiceFramListense(string eventName, long param1, long param2)
         {
             Task task1 = new Task(async () =>
             {
-                NetPowAnalysisHelp.SendCustomPoints(eventName, paramStr.ToString(), paramStr2.ToString());
+                NetPowAnalysisHelp.SendCustomPoints(eventName, param1.ToString(), param2.ToString());
             });
             task1.Start();
 
@@ -1298,10 +1298,10 @@ namespace ScreenRecorderLeClient.ViewModels
                     // entry of the temp list is copied to tempSavePath, then the whole temp folder
                     // is cleared. File.Copy without overwrite throws if the target exists, and the
                     // outer catch then does the teardown.
-                    List<FileInfo> aa = App.Locator.MediaLibraryPageViewModel.GetCurrentTempVideoFiles();
-                    if (aa.Count > 0)
+                    List<FileInfo> tempFiles = App.Locator.MediaLibraryPageViewModel.GetCurrentTempVideoFiles();
+                    if (tempFiles.Count > 0)
                     {
-                        FileInfo fileInfo = aa.Last();
+                        FileInfo fileInfo = tempFiles.Last();
                         string currentPath = EasyPayHelper.CreatTempVideoFilePath(fileInfo.Name, RecordingConfig.tempSavePath);
 
                         File.Copy(fileInfo.FullName, currentPath);
@@ -1319,10 +1319,10 @@ namespace ScreenRecorderLeClient.ViewModels
                     {
                         try
                         {
-                            List<FileInfo> aa = App.Locator.MediaLibraryPageViewModel.GetCurrentTempVideoFiles();
-                            if (aa.Count > 0)
+                            List<FileInfo> tempFiles = App.Locator.MediaLibraryPageViewModel.GetCurrentTempVideoFiles();
+                            if (tempFiles.Count > 0)
                             {
-                                FileInfo fileInfo = aa.Last();
+                                FileInfo fileInfo = tempFiles.Last();
                                 string currentPath = EasyPayHelper.CreatTempVideoFilePath(fileInfo.Name, RecordingConfig.tempSavePath);
 
                                 File.Copy(fileInfo.FullName, currentPath);
