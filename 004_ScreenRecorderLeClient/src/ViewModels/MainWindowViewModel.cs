@@ -880,8 +880,6 @@ namespace ScreenRecorderLeClient.ViewModels
             {
                 if (GetRecorder != null)
                 {
-                    long interval = GetRecorder.RecordMillisencond;
-
                     TimeSpan time = TimeSpan.FromMilliseconds(GetRecorder.RecordMillisencond);
                     // Hours is the day-relative component, so the display wraps after 24 hours.
                     // For example, 3,725,000 ms shows 01:02:05.
@@ -2066,9 +2064,7 @@ namespace ScreenRecorderLeClient.ViewModels
             // e.g. 14-05-09.mp4.
             if (onlyGet)
             {
-                string path = Path.Combine(RecordingConfig.SavePath, DateTime.Now.ToString("HH-mm-ss") + "." + RecordingConfig.RecordFormat);
-
-                return path;
+                return Path.Combine(RecordingConfig.SavePath, DateTime.Now.ToString("HH-mm-ss") + "." + RecordingConfig.RecordFormat);
             }
 
             RecordingConfig.AudioAmptifyRate = AudioSettingValue;
