@@ -928,7 +928,7 @@ namespace ScreenRecorderLeClient.ViewModels
                         {
                             StopRecord();
                             var win = new WindowInteropHelper(Application.Current.MainWindow).Handle;
-                            User32.ShowWindowAsync(win, 1);
+                            User32.ShowWindowAsync(win, User32.SwNormal);
                             User32.SetForegroundWindow(win);
 
 
@@ -957,7 +957,7 @@ namespace ScreenRecorderLeClient.ViewModels
                 {
                     StopRecord();
                     var win = new WindowInteropHelper(Application.Current.MainWindow).Handle;
-                    User32.ShowWindowAsync(win, 1);
+                    User32.ShowWindowAsync(win, User32.SwNormal);
                     User32.SetForegroundWindow(win);
 
 
