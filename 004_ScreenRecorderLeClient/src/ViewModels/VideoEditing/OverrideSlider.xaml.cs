@@ -72,10 +72,10 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                new PropertyMetadata(null));
 
         /// <summary>
-        /// The registered name must match the CLR wrapper VideoDeleteAreaCollection, not the field
-        /// name, for XAML bindings by that name to resolve.
+        /// The registered name must match the CLR wrapper VideoDeleteAreaCollection for XAML
+        /// bindings by that name to resolve.
         /// </summary>
-        public static readonly DependencyProperty VideoDeletePointCollectionProperty =
+        public static readonly DependencyProperty VideoDeleteAreaCollectionProperty =
            DependencyProperty.Register(
                "VideoDeleteAreaCollection",
                typeof(IEnumerable<VideoCutIntervalRecord>),
@@ -85,7 +85,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         /// <summary>
         /// Registered under the wrapper name VideoHighlightAreaCollection for the same reason.
         /// </summary>
-        public static readonly DependencyProperty VideoHighlightPointCollectionProperty =
+        public static readonly DependencyProperty VideoHighlightAreaCollectionProperty =
            DependencyProperty.Register(
                "VideoHighlightAreaCollection",
                typeof(IEnumerable<VideoRemainIntervalRecord>),
@@ -494,14 +494,14 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
 
         public IEnumerable<VideoCutIntervalRecord> VideoDeleteAreaCollection
         {
-            get { return (IEnumerable<VideoCutIntervalRecord>)GetValue(VideoDeletePointCollectionProperty); }
-            set { SetValue(VideoDeletePointCollectionProperty, value); }
+            get { return (IEnumerable<VideoCutIntervalRecord>)GetValue(VideoDeleteAreaCollectionProperty); }
+            set { SetValue(VideoDeleteAreaCollectionProperty, value); }
         }
 
         public IEnumerable<VideoRemainIntervalRecord> VideoHighlightAreaCollection
         {
-            get { return (IEnumerable<VideoRemainIntervalRecord>)GetValue(VideoHighlightPointCollectionProperty); }
-            set { SetValue(VideoHighlightPointCollectionProperty, value); }
+            get { return (IEnumerable<VideoRemainIntervalRecord>)GetValue(VideoHighlightAreaCollectionProperty); }
+            set { SetValue(VideoHighlightAreaCollectionProperty, value); }
         }
 
         public bool CutCommand
