@@ -237,7 +237,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         /// Press counter for VideoSliderSetter_ValueChanged: 0 when idle, set to 1 on press and
         /// back to 0 on release.
         /// </summary>
-        int UpdataValueTime = 0;
+        int pressChangeCount = 0;
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
             Border border = e.OriginalSource as Border;
@@ -246,7 +246,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             {
                 return;
             }
-             UpdataValueTime = 1;
+            pressChangeCount = 1;
             // Capturing keeps move and up events coming to this control while the pointer is
             // dragged outside it.
             this.CaptureMouse();
@@ -271,7 +271,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             {
                 return;
             }
-            UpdataValueTime = 0;
+            pressChangeCount = 0;
             this.ReleaseMouseCapture();
             HideVideoSliderSetter();
             // Order matters here. The visible slider takes the setter's value first, and through
@@ -380,24 +380,24 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             {
                 if ((this.VideoDeleteAreaCollection as IList).Count == 1)
                 {
-                    var temp = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
-                    if (temp != null)
+                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
+                    if (deleteArea != null)
                     {
                         // Setting end minus one before the end value makes the property actually
                         // change even when ValueSetter already holds the end value. A dependency
                         // property only notifies bindings when its value differs.
-                        ValueSetter = temp.EndCutPosition.CutValue - 1;
-                        ValueSetter = temp.EndCutPosition.CutValue;
+                        ValueSetter = deleteArea.EndCutPosition.CutValue - 1;
+                        ValueSetter = deleteArea.EndCutPosition.CutValue;
                     }
                 }
                 else if ((this.VideoDeleteAreaCollection as IList).Count > 1)
                 {
-                    var temp = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
-                    if (temp != null)
+                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
+                    if (deleteArea != null)
                     {
                         // Assigned once here, so no change is raised when ValueSetter already
                         // equals this end value.
-                        ValueSetter = temp.EndCutPosition.CutValue;
+                        ValueSetter = deleteArea.EndCutPosition.CutValue;
                     }
                 }
             }
@@ -445,14 +445,14 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         /// </summary>
         private void VideoSliderSetter_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (UpdataValueTime > 0)
+            if (pressChangeCount > 0)
             {
-                if (UpdataValueTime == 2)
+                if (pressChangeCount == 2)
                 {
-                    UpdataValueTime = 0;
+                    pressChangeCount = 0;
                     this.videoSliderSetter.Value = e.OldValue;
                 }
-                UpdataValueTime++;
+                pressChangeCount++;
             }
         }
 
@@ -593,12 +593,12 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                 string filePath = this.CreateExportFilePath();
                 ServiceLocator.Current.GetInstance<VideoEditViewModel>().OutPutPath = filePath;
                 string inputPath = ServiceLocator.Current.GetInstance<VideoEditViewModel>().InPutPath;
-                // CutValue is read as milliseconds, and the second TimeSpan is the segment's
+                // CutValue is read as milliseconds, and duration is the segment's
                 // length, not its end. Example: start 12000 and end 45000 give a start of 00:00:12
                 // and a length of 00:00:33.
-                TimeSpan StartCutTime = TimeSpan.FromMilliseconds(cutPointArea.StartCutPosition.CutValue);
-                TimeSpan EndCutTime = TimeSpan.FromMilliseconds(cutPointArea.EndCutPosition.CutValue - cutPointArea.StartCutPosition.CutValue);
-                bool isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, StartCutTime, EndCutTime, filePath);
+                TimeSpan startTime = TimeSpan.FromMilliseconds(cutPointArea.StartCutPosition.CutValue);
+                TimeSpan duration = TimeSpan.FromMilliseconds(cutPointArea.EndCutPosition.CutValue - cutPointArea.StartCutPosition.CutValue);
+                bool isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, startTime, duration, filePath);
                 // The edit view stays shown only when the export succeeded.
                 ServiceLocator.Current.GetInstance<VideoEditViewModel>().IsShowVideoEditView = isFinallyExportSuccess;
                 if (!isFinallyExportSuccess)
@@ -839,25 +839,25 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                     var tempEndInterval = TotallyVideoRange.FirstOrDefault(p => p.EndCutPosition.CutValue == Maximum);
                     if (tempStartInterval != null)
                     {
-                        TimeSpan StartCutTime = TimeSpan.FromMilliseconds(tempStartInterval.StartCutPosition.CutValue);
-                        TimeSpan EndCutTime = TimeSpan.FromMilliseconds(tempStartInterval.EndCutPosition.CutValue - tempStartInterval.StartCutPosition.CutValue);
-                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, StartCutTime, EndCutTime, outputPath);
+                        TimeSpan startTime = TimeSpan.FromMilliseconds(tempStartInterval.StartCutPosition.CutValue);
+                        TimeSpan duration = TimeSpan.FromMilliseconds(tempStartInterval.EndCutPosition.CutValue - tempStartInterval.StartCutPosition.CutValue);
+                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, startTime, duration, outputPath);
                         ServiceLocator.Current.GetInstance<VideoEditViewModel>().IsShowVideoEditView = isFinallyExportSuccess;
                         return isFinallyExportSuccess;
                     }
                     else if (tempEndInterval != null)
                     {
-                        TimeSpan StartCutTime = TimeSpan.FromMilliseconds(tempEndInterval.StartCutPosition.CutValue);
-                        TimeSpan EndCutTime = TimeSpan.FromMilliseconds(tempEndInterval.EndCutPosition.CutValue - tempEndInterval.StartCutPosition.CutValue);
-                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, StartCutTime, EndCutTime, outputPath);
+                        TimeSpan startTime = TimeSpan.FromMilliseconds(tempEndInterval.StartCutPosition.CutValue);
+                        TimeSpan duration = TimeSpan.FromMilliseconds(tempEndInterval.EndCutPosition.CutValue - tempEndInterval.StartCutPosition.CutValue);
+                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, startTime, duration, outputPath);
                         ServiceLocator.Current.GetInstance<VideoEditViewModel>().IsShowVideoEditView = isFinallyExportSuccess;
                         return isFinallyExportSuccess;
                     }
                     else
                     {
-                        TimeSpan StartCutTime = TimeSpan.FromMilliseconds(TotallyVideoRange.First().StartCutPosition.CutValue);
-                        TimeSpan EndCutTime = TimeSpan.FromMilliseconds(TotallyVideoRange.First().EndCutPosition.CutValue - TotallyVideoRange.First().StartCutPosition.CutValue);
-                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, StartCutTime, EndCutTime, outputPath);
+                        TimeSpan startTime = TimeSpan.FromMilliseconds(TotallyVideoRange.First().StartCutPosition.CutValue);
+                        TimeSpan duration = TimeSpan.FromMilliseconds(TotallyVideoRange.First().EndCutPosition.CutValue - TotallyVideoRange.First().StartCutPosition.CutValue);
+                        var isFinallyExportSuccess = CameraHelper.ExportVideo(inputPath, startTime, duration, outputPath);
                         ServiceLocator.Current.GetInstance<VideoEditViewModel>().IsShowVideoEditView = isFinallyExportSuccess;
                         return isFinallyExportSuccess;
                     }
