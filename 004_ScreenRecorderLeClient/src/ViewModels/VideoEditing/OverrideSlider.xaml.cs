@@ -242,7 +242,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         {
             Border border = e.OriginalSource as Border;
             // Presses on a Border skip the scrub entirely, including the base handler.
-            if (border != null && border != null)
+            if (border != null)
             {
                 return;
             }
@@ -267,7 +267,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
         {
             Border border = e.OriginalSource as Border;
-            if (border != null && border != null)
+            if (border != null)
             {
                 return;
             }
@@ -306,8 +306,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         {
             // Maps the pointer's X onto the range width. Example: X 150 on a 600-pixel-wide
             // control with Minimum 0 and Maximum 60000 gives 15000.
-            double value = point.X / this.ActualWidth * (this.Maximum - this.Minimum);
-            this.videoSliderSetter.Value = value;
+            this.videoSliderSetter.Value = point.X / this.ActualWidth * (this.Maximum - this.Minimum);
         }
 
         /// <summary>
@@ -318,9 +317,8 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             // Inverse of the pointer mapping: value 15000 on a 0 to 60000 range at 600 pixels wide
             // gives X 150. Both the value and the pixel position are kept for the cut and export
             // code.
-            double pointPosX = videoSlider.Value / (this.Maximum - this.Minimum) * this.ActualWidth;
               this._cutValue = videoSlider.Value;
-              this._cutPoint.X = pointPosX;
+              this._cutPoint.X = videoSlider.Value / (this.Maximum - this.Minimum) * this.ActualWidth;
         }
 
         /// <summary>
@@ -373,14 +371,13 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
             // Runs on every Value change. If the cursor's pixel position lies inside a delete
             // area, ends included, the position moves to that area's end.
             this.CalculatePointXPosition();
-            VideoCutPositionRecord tempCutPosRecord = new VideoCutPositionRecord() { CutPosX = this._cutPoint.X, CutValue = this._cutValue };
             // Only a list-backed collection is searched; any other IEnumerable leaves ValueSetter
             // unchanged.
             if (this.VideoDeleteAreaCollection as IList != null)
             {
                 if ((this.VideoDeleteAreaCollection as IList).Count == 1)
                 {
-                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
+                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= _cutPoint.X && p.EndCutPosition.CutPosX >= _cutPoint.X);
                     if (deleteArea != null)
                     {
                         // Setting end minus one before the end value makes the property actually
@@ -392,7 +389,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                 }
                 else if ((this.VideoDeleteAreaCollection as IList).Count > 1)
                 {
-                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= tempCutPosRecord.CutPosX && p.EndCutPosition.CutPosX >= tempCutPosRecord.CutPosX);
+                    var deleteArea = VideoDeleteAreaCollection.FirstOrDefault(p => p.StartCutPosition.CutPosX <= _cutPoint.X && p.EndCutPosition.CutPosX >= _cutPoint.X);
                     if (deleteArea != null)
                     {
                         // Assigned once here, so no change is raised when ValueSetter already
@@ -424,14 +421,12 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                         (VideoHighlightAreaCollection as IList).Clear();
                         return;
                     }
-                    VideoRemainIntervalRecord temp = new VideoRemainIntervalRecord() { StartRemainPosition = cutPointArea.StartCutPosition, EndRemainPosition = cutPointArea.EndCutPosition };
-                    (VideoHighlightAreaCollection as IList).Add(temp);
+                    (VideoHighlightAreaCollection as IList).Add(new VideoRemainIntervalRecord() { StartRemainPosition = cutPointArea.StartCutPosition, EndRemainPosition = cutPointArea.EndCutPosition });
 
                 }
                 else
                 {
-                    VideoRemainIntervalRecord temp = new VideoRemainIntervalRecord() { StartRemainPosition = cutPointArea.StartCutPosition, EndRemainPosition = cutPointArea.EndCutPosition };
-                    (VideoHighlightAreaCollection as IList).Add(temp);
+                    (VideoHighlightAreaCollection as IList).Add(new VideoRemainIntervalRecord() { StartRemainPosition = cutPointArea.StartCutPosition, EndRemainPosition = cutPointArea.EndCutPosition });
 
                 }
             }
