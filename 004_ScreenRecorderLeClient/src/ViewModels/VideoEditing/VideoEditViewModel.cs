@@ -110,12 +110,11 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         {
             get 
             {
-                VideoState state = VideoState;
-                if (state == VideoState.Play)
+                if (VideoState == VideoState.Play)
                 {
                     return true;
                 }
-                else if (state == VideoState.Pause||state==VideoState.Stop) 
+                else if (VideoState == VideoState.Pause||VideoState==VideoState.Stop) 
                 {
                     return false;
                 }
@@ -462,26 +461,26 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         public void ReCalculatePointXPosition()
         {
             //获取视频裁切集合
-            var ucl = VideoClipPositionRecord;
+            var cutPoints = VideoClipPositionRecord;
             //获取剪辑片段集合
-            var cil = VideoCutIntervalRecord;
+            var cutIntervals = VideoCutIntervalRecord;
             //获取剩余片段集合
-            var ril = VideoRemainIntervalRecord;
+            var remainIntervals = VideoRemainIntervalRecord;
             //当左边的点不为空，滑动条的比例为1:1,表示此时用户已经增加了剪切点时
-            if (ucl != null && ucl.Count > 0)
+            if (cutPoints != null && cutPoints.Count > 0)
             {
-                foreach (var u in ucl)
+                foreach (var point in cutPoints)
                 {
                     // Maps a timeline value to a pixel offset on the slider. For example, with
                     // Minimum 0, Maximum 100 and ActualWidth 500, a CutValue of 20 gives CutPosX
                     // 100. If Maximum equals Minimum, the double division yields Infinity or NaN,
                     // so this needs a slider with a nonzero range.
-                    u.CutPosX = (u.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
+                    point.CutPosX = (point.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
                 }
             }
-            if (cil != null && cil.Count > 0)//当剪辑片断不为空，滑动条的比例为1:1,表示此时用户已经增加了剪切片段时
+            if (cutIntervals != null && cutIntervals.Count > 0)//当剪辑片断不为空，滑动条的比例为1:1,表示此时用户已经增加了剪切片段时
             {
-                foreach (var ci in cil)
+                foreach (var ci in cutIntervals)
                 {
                     ci.StartCutPosition.CutPosX = (ci.StartCutPosition.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
                     ci.EndCutPosition.CutPosX = (ci.EndCutPosition.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
@@ -490,9 +489,9 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                     ci.UpdateCutInterval();
                 }
             }
-            if (ril != null && ril.Count > 0)
+            if (remainIntervals != null && remainIntervals.Count > 0)
             {
-                foreach (var r in ril)
+                foreach (var r in remainIntervals)
                 {
                     r.StartRemainPosition.CutPosX = (r.StartRemainPosition.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
                     r.EndRemainPosition.CutPosX = (r.EndRemainPosition.CutValue / (viewEditWindow.SliderBar.Maximum - viewEditWindow.SliderBar.Minimum)) * viewEditWindow.SliderBar.ActualWidth;
