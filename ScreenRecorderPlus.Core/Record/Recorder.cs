@@ -22,7 +22,7 @@ namespace ScreenRecorderPlus.Core.Record
     /// pause ends its run, so a part is a row of segments joined when the part ends. System sound
     /// is taken with WASAPI loopback into one wav per part, written only while a segment's ffmpeg
     /// captures (or, with no ffmpeg, while recording), and mixed in at that join. A change of the
-    /// default audio device ends the part: its file is listed in ChanageVoiceList and the next part
+    /// default audio device ends the part: its file is listed in ChangeVoiceList and the next part
     /// goes on in a new file.
     /// </summary>
     public class Recorder : IMMNotificationClient
@@ -48,9 +48,9 @@ namespace ScreenRecorderPlus.Core.Record
         // Recorded time; the clock stands still while paused.
         public long RecordMillisencond => clock.ElapsedMilliseconds;
         // RecordMillisencond when the current part began.
-        public long ChangeVoiceChanneTimes { get; set; }
+        public long ChangeVoiceChannelTimes { get; set; }
         public long SendPreviousMill { get; set; }
-        public List<VoiceChannelItem> ChanageVoiceList { get; } = new List<VoiceChannelItem>();
+        public List<VoiceChannelItem> ChangeVoiceList { get; } = new List<VoiceChannelItem>();
         // The system-sound capture; null when system sound is not recorded.
         public WasapiLoopbackCapture AudioProvider { get; private set; }
         // The file the current part is written to.
@@ -143,14 +143,14 @@ namespace ScreenRecorderPlus.Core.Record
             Stop();
         }
 
-        public bool ChanneIsNoContains(string path)
+        public bool ChannelIsNotListed(string path)
         {
-            return ChanageVoiceList.All(i => i.FilePath != path);
+            return ChangeVoiceList.All(i => i.FilePath != path);
         }
 
-        public void AddChnneItem(string path, long millis)
+        public void AddChannelItem(string path, long millis)
         {
-            ChanageVoiceList.Add(new VoiceChannelItem { FilePath = path, RecordMillisecond = millis });
+            ChangeVoiceList.Add(new VoiceChannelItem { FilePath = path, RecordMillisecond = millis });
         }
 
         /// <summary>
@@ -166,8 +166,8 @@ namespace ScreenRecorderPlus.Core.Record
                 JoinPart();
                 // One reading of the clock, so the listed part ends where the next one starts.
                 long now = RecordMillisencond;
-                AddChnneItem(CurrentFilePath, now - ChangeVoiceChanneTimes);
-                ChangeVoiceChanneTimes = now;
+                AddChannelItem(CurrentFilePath, now - ChangeVoiceChannelTimes);
+                ChangeVoiceChannelTimes = now;
                 part++;
                 CurrentFilePath = PartPath();
                 StartAudio();

@@ -730,11 +730,11 @@ namespace ScreenRecorderLeClient.ViewModels
                 ToStartRecordConfig(true);
                 GetRecorder = new ScreenRecorderPlus.Core.Record.Recorder();
                 GetRecorder.Start();
-                // Channel-change bookkeeping is reset for the session. ChanageVoiceList decides at
+                // Channel-change bookkeeping is reset for the session. ChangeVoiceList decides at
                 // stop whether segments get merged.
-                GetRecorder.ChangeVoiceChanneTimes = 0;
+                GetRecorder.ChangeVoiceChannelTimes = 0;
                 GetRecorder.SendPreviousMill = 0;
-                GetRecorder.ChanageVoiceList.Clear();
+                GetRecorder.ChangeVoiceList.Clear();
                 GetRecorder.AudioSoundWaveChanged += GetRecorder_AudioSoundWaveChanged;
                 GetRecorder.MicSoundWaveChanged += GetRecorder_MicSoundWaveChanged;
                 GetRecorder.AudioDeviceChannelChange += Recorder_AudioChannelChanged;
@@ -1002,7 +1002,7 @@ namespace ScreenRecorderLeClient.ViewModels
                     {
                         if (GetRecorder?.AudioProvider != null)
                         {
-                            if (GetRecorder?.ChanneIsNoContains(GetRecorder?.CurrentFilePath) == true)
+                            if (GetRecorder?.ChannelIsNotListed(GetRecorder?.CurrentFilePath) == true)
                             {
                                 return true;
                             }
@@ -1187,10 +1187,10 @@ namespace ScreenRecorderLeClient.ViewModels
                 ViewSingletonProvider.GetInstance.Progress = new ProgressWindow();
                 ViewSingletonProvider.GetInstance.Progress.Owner = ViewSingletonProvider.GetInstance.Main;
 
-                // A non-empty ChanageVoiceList means the recording was split into segments. These
+                // A non-empty ChangeVoiceList means the recording was split into segments. These
                 // are merged into one file at a fresh path built with onlyGet, so the session
                 // config is left untouched.
-                if (GetRecorder.ChanageVoiceList.Count() > 0)
+                if (GetRecorder.ChangeVoiceList.Count() > 0)
                 {
                     IsShowToastVisiblity = Visibility.Visible;
 
@@ -1199,11 +1199,11 @@ namespace ScreenRecorderLeClient.ViewModels
                     // listed. Its length is total time minus the time of the last channel change.
                     // For example, 90,000 ms total with the last change at 60,000 ms gives a
                     // 30,000 ms segment.
-                    if (GetRecorder.ChanneIsNoContains(GetRecorder.CurrentFilePath))
+                    if (GetRecorder.ChannelIsNotListed(GetRecorder.CurrentFilePath))
                     {
-                        GetRecorder.AddChnneItem(GetRecorder.CurrentFilePath, GetRecorder.RecordMillisencond - GetRecorder.ChangeVoiceChanneTimes);
+                        GetRecorder.AddChannelItem(GetRecorder.CurrentFilePath, GetRecorder.RecordMillisencond - GetRecorder.ChangeVoiceChannelTimes);
                     }
-                    bool isSuccess = await CameraHelper.CombineVideo(GetRecorder.ChanageVoiceList, videoSavePath);
+                    bool isSuccess = await CameraHelper.CombineVideo(GetRecorder.ChangeVoiceList, videoSavePath);
 
                     IsShowToastVisiblity = Visibility.Collapsed;
 
@@ -1211,7 +1211,7 @@ namespace ScreenRecorderLeClient.ViewModels
                     // stay on disk.
                     if (isSuccess)
                     {
-                        PathUtils.DeletVipUserChanneChangeFile(GetRecorder.ChanageVoiceList);
+                        PathUtils.DeletVipUserChanneChangeFile(GetRecorder.ChangeVoiceList);
                     }
 
                 }
@@ -2029,7 +2029,7 @@ namespace ScreenRecorderLeClient.ViewModels
 
         public void ChangeChanneToStop()
         {
-            int count = GetRecorder.ChanageVoiceList.Count();
+            int count = GetRecorder.ChangeVoiceList.Count();
         }
 
         /// <summary>

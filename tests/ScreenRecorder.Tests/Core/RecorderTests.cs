@@ -74,7 +74,7 @@ public class RecorderTests : IDisposable
         Assert.Equal(RecordStatus.Stoped, recorder.Status);
         Assert.Equal(output, recorder.CurrentFilePath);
         Assert.True(File.Exists(output));
-        Assert.Empty(recorder.ChanageVoiceList);
+        Assert.Empty(recorder.ChangeVoiceList);
         var lines = Log.Split('\n');
         Assert.Equal(2, lines.Count(l => l.Contains("-f gdigrab")));
         var joined = lines.Where(l => l.StartsWith("file '")).ToList();
@@ -97,19 +97,19 @@ public class RecorderTests : IDisposable
         recorder.SwitchPart("speakers-2");
 
         Assert.Equal("speakers-2", changedTo);
-        var first = Assert.Single(recorder.ChanageVoiceList);
+        var first = Assert.Single(recorder.ChangeVoiceList);
         Assert.Equal(Path.Combine(dir, "out", "12-00-00.mp4"), first.FilePath);
         Assert.True(File.Exists(first.FilePath));
-        Assert.Equal(first.RecordMillisecond, recorder.ChangeVoiceChanneTimes);
+        Assert.Equal(first.RecordMillisecond, recorder.ChangeVoiceChannelTimes);
         Assert.Equal(Path.Combine(dir, "out", "12-00-00_1.mp4"), recorder.CurrentFilePath);
 
         // As MainWindowViewModel.DoStopRecord does it.
         recorder.Stop();
-        Assert.True(recorder.ChanneIsNoContains(recorder.CurrentFilePath));
-        recorder.AddChnneItem(recorder.CurrentFilePath, recorder.RecordMillisencond - recorder.ChangeVoiceChanneTimes);
-        Assert.False(recorder.ChanneIsNoContains(recorder.CurrentFilePath));
+        Assert.True(recorder.ChannelIsNotListed(recorder.CurrentFilePath));
+        recorder.AddChannelItem(recorder.CurrentFilePath, recorder.RecordMillisencond - recorder.ChangeVoiceChannelTimes);
+        Assert.False(recorder.ChannelIsNotListed(recorder.CurrentFilePath));
         string merged = Path.Combine(dir, "out", "12-00-05.mp4");
-        Assert.True(await CameraHelper.CombineVideo(recorder.ChanageVoiceList, merged));
+        Assert.True(await CameraHelper.CombineVideo(recorder.ChangeVoiceList, merged));
         Assert.True(File.Exists(merged));
         Assert.Contains($"file '{first.FilePath}'\nfile '{recorder.CurrentFilePath}'", Log);
     }
