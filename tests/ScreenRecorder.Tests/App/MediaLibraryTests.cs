@@ -68,7 +68,7 @@ public class MediaLibraryTests
         Assert.Equal("09-30-00.mp4", items[2].DisplayName);
 
         library.IsAllCheckedCommand.Execute(null);
-        Assert.True(library.SelectedFileCount);
+        Assert.True(library.HasSelectedFiles);
         // Unchecking one item clears the select-all box, which leaves the other items checked.
         library.OnlyOneUnchecked = true;
         library.IsAllUncheckedCommand.Execute(null);

@@ -19,22 +19,22 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
         /// True while at least one listed item is checked, recomputed after select-all and
         /// clear-selection.
         /// </summary>
-        bool selectedFileCount;
+        bool hasSelectedFiles;
 
         public ObservableCollection<FileItemViewModel> FilteredMediaFiles { get; set; }
 
         bool isAllChecked;
 
-        public bool SelectedFileCount
+        public bool HasSelectedFiles
         {
             get
             {
-                return selectedFileCount;
+                return hasSelectedFiles;
             }
             set
             {
-                selectedFileCount = value;
-                RaisePropertyChanged(() => SelectedFileCount);
+                hasSelectedFiles = value;
+                RaisePropertyChanged(() => HasSelectedFiles);
             }
         }
 
@@ -135,7 +135,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
             {
                 item.IsChecked = false;
             }
-            SelectedFileCount = FilteredMediaFiles.Count(f => f.IsChecked) > 0;
+            HasSelectedFiles = FilteredMediaFiles.Count(f => f.IsChecked) > 0;
         }
 
         private void AllChecked()
@@ -144,7 +144,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
             {
                 item.IsChecked = true;
             }
-            SelectedFileCount = FilteredMediaFiles.Count(f => f.IsChecked) > 0;
+            HasSelectedFiles = FilteredMediaFiles.Count(f => f.IsChecked) > 0;
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
             // marked IsFind, then the files in ScreenRecorderFiles under the configured default
             // path. Each group is added newest first, and the selection is reset.
             IsAllChecked = false;
-            SelectedFileCount = false;
+            HasSelectedFiles = false;
             FilteredMediaFiles.Clear();
 
             var cachePath = PathUtils.CreateFileDirectoryIfNeed("ScreenRecorderFindFiles_temp");
@@ -303,7 +303,7 @@ namespace ScreenRecorderLeClient.ViewModels.MediaLibrary
         {
             //刷新UI，更新视图数据
             IsAllChecked = false;
-            SelectedFileCount = false;
+            HasSelectedFiles = false;
             FilteredMediaFiles.Clear();
             var lists = new List<FileInfo>();
             ScreenRecorderPlus.Core.Utils.Utils.Director(Path.Combine(ScreenRecorderPlus.Core.Configs.SettingConfigSingletonProvider.GetInstance.DefaultPath, "ScreenRecorderLeClient", "ScreenRecorderFiles"), lists);

@@ -96,13 +96,13 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         }
 
         double[] _speedRatioChange;
-        public double[] SpeedRatiohange
+        public double[] SpeedRatioChange
         {
             get { return _speedRatioChange; }
             set 
             {
                 _speedRatioChange = value;
-                RaisePropertyChanged("SpeedRatiohange");
+                RaisePropertyChanged("SpeedRatioChange");
             }
         }
 
@@ -149,7 +149,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
         public VideoEditViewModel()
         {
             // The speed choices offered to the view. SpeedRatio starts at 1, which is one of them.
-            SpeedRatiohange = new double[] { 0.5,1.0,1.5,2.0 };
+            SpeedRatioChange = new double[] { 0.5,1.0,1.5,2.0 };
             PlayVideoCommand = new RelayCommand(PlayVideo);
             PauseVideoCommand = new RelayCommand(PauseVideo);
             StopVideoCommand = new RelayCommand(StopVideo);
