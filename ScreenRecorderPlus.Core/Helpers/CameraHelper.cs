@@ -33,7 +33,7 @@ namespace ScreenRecorderPlus.Core.Helpers
             {
                 string list = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
                 File.WriteAllLines(list, parts.Select(p => ConcatLine(p.FilePath)));
-                bool done = FFmpegUtil.FFMpengCombinVideo($"-y -f concat -safe 0 -i \"{list}\" -c copy \"{outputPath}\"");
+                bool done = FFmpegUtil.FFmpegCombineVideo($"-y -f concat -safe 0 -i \"{list}\" -c copy \"{outputPath}\"");
                 File.Delete(list);
                 return done;
             });
@@ -44,7 +44,7 @@ namespace ScreenRecorderPlus.Core.Helpers
         /// </summary>
         public static bool ExportVideo(string input, TimeSpan start, TimeSpan duration, string output)
         {
-            return FFmpegUtil.FFMpengCombinVideo($"-y -i \"{input}\" -ss {start} -t {duration} -c copy \"{output}\"");
+            return FFmpegUtil.FFmpegCombineVideo($"-y -i \"{input}\" -ss {start} -t {duration} -c copy \"{output}\"");
         }
 
         // A line of an ffmpeg concat list; a quote in the path is escaped as the format asks.

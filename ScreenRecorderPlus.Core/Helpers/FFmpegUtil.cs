@@ -16,7 +16,7 @@ namespace ScreenRecorderPlus.Core.Helpers
         /// <summary>
         /// Runs ffmpeg with args to its end; true when it exits with 0.
         /// </summary>
-        public static bool FFMpengCombinVideo(string args)
+        public static bool FFmpegCombineVideo(string args)
         {
             try
             {

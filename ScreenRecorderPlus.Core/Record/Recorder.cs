@@ -280,7 +280,7 @@ namespace ScreenRecorderPlus.Core.Record
             string wav = SystemSound ? Path.Combine(workDir, $"{part}.wav") : null;
             if (list != null || wav != null)
             {
-                FFmpegUtil.FFMpengCombinVideo(JoinArguments(list, wav, micName != null, CurrentFilePath));
+                FFmpegUtil.FFmpegCombineVideo(JoinArguments(list, wav, micName != null, CurrentFilePath));
             }
             segments.Clear();
         }

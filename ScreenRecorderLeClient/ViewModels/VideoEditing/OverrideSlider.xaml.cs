@@ -800,7 +800,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                         // the input extension, e.g. 0.mp4.ts. The ffmpeg concat protocol below
                         // joins files byte by byte, which transport streams allow.
                         fileRanges[i] = Path.Combine(TempfilePath, i.ToString() + Path.GetExtension(inputPath) + ".ts");
-                        if (!FFmpegUtil.FFMpengCombinVideo("-i \"" + inputPath + "\" -ss " + startTimes[i].ToString() + " -t " + durations[i].ToString() + " -c:v copy -c:a copy \"" + fileRanges[i] + "\" -y "))
+                        if (!FFmpegUtil.FFmpegCombineVideo("-i \"" + inputPath + "\" -ss " + startTimes[i].ToString() + " -t " + durations[i].ToString() + " -c:v copy -c:a copy \"" + fileRanges[i] + "\" -y "))
                         {
                             return false;
                         }
@@ -808,7 +808,7 @@ namespace ScreenRecorderLeClient.ViewModels.VideoEditing
                     string concatStr = string.Join("|", fileRanges);
                     // aac_adtstoasc converts the ADTS AAC audio carried in the TS pieces for the
                     // output container, and +faststart moves the index to the start of the file.
-                    bool isFinallyExportSuccess = FFmpegUtil.FFMpengCombinVideo(" -i \"concat:" + concatStr + "\" -c copy -bsf:a aac_adtstoasc -movflags +faststart \"" + outputPath + "\" -y ");
+                    bool isFinallyExportSuccess = FFmpegUtil.FFmpegCombineVideo(" -i \"concat:" + concatStr + "\" -c copy -bsf:a aac_adtstoasc -movflags +faststart \"" + outputPath + "\" -y ");
                     // Pieces are deleted whether or not the join succeeded. The Temp folder is
                     // removed only when empty, so other files in it are left alone.
                     for (int i = 0; i < fileRanges.Count(); i++)

@@ -150,8 +150,8 @@ public class RecorderTests : IDisposable
         Assert.True(CameraHelper.ExportVideo("in.mp4", TimeSpan.FromSeconds(12), TimeSpan.FromSeconds(33), output));
         Assert.True(File.Exists(output));
         Assert.Contains($"-y -i in.mp4 -ss 00:00:12 -t 00:00:33 -c copy {output}", Log);
-        Assert.False(FFmpegUtil.FFMpengCombinVideo("fail"));
+        Assert.False(FFmpegUtil.FFmpegCombineVideo("fail"));
         FFmpegUtil.FFmpegPath = Path.Combine(dir, "missing.exe");
-        Assert.False(FFmpegUtil.FFMpengCombinVideo("-i x y"));
+        Assert.False(FFmpegUtil.FFmpegCombineVideo("-i x y"));
     }
 }
