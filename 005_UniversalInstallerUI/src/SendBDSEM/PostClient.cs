@@ -34,16 +34,14 @@ namespace Universal.Installer.UI.SendBDSEM
         /// <returns></returns>
         public static Dictionary<string, object> GetSEMInfo(string appName)
         {
-            var josnStr = HTTPGetNormal(lantanexAPI + appName);
+            var jsonStr = HTTPGetNormal(lantanexAPI + appName);
 
             JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-            var json = (Dictionary<string, object>)jsonSerializer.DeserializeObject(josnStr);
+            var json = (Dictionary<string, object>)jsonSerializer.DeserializeObject(jsonStr);
 
             if (json != null && json.ContainsKey("code"))
             {
-                int code;
-                var raw = json["code"];
-                if (raw is int && (code = (int)raw) == 200 && json.ContainsKey("data") && json["data"] is Dictionary<string, object> data)
+                if (json["code"] is int code && code == 200 && json.ContainsKey("data") && json["data"] is Dictionary<string, object> data)
                 {
                     return data;
                 }
@@ -90,17 +88,16 @@ namespace Universal.Installer.UI.SendBDSEM
         {
             try
             {
-                var ve = new Dictionary<string, object>();
-                ve.Add("logidUrl", url);
-                ve.Add("newType", (int)type);
+                var convertType = new Dictionary<string, object>();
+                convertType.Add("logidUrl", url);
+                convertType.Add("newType", (int)type);
 
                 var conv = new Dictionary<string, object>();
                 conv.Add("token", token);
-                conv.Add("conversionTypes", new List<object>() { ve });
+                conv.Add("conversionTypes", new List<object>() { convertType });
 
                 var jsonStr = ToJson(conv);
-                var westA = HTTPPostNormal(baiduAPI, jsonStr);
-                return westA;
+                return HTTPPostNormal(baiduAPI, jsonStr);
             }
             catch (Exception exc)
             {
@@ -209,8 +206,7 @@ namespace Universal.Installer.UI.SendBDSEM
         {
             var jsonDict = dict.Select(d =>
             {
-                var value = string.Join(",", new string[] { ToJson(d.Value) });
-                return string.Format("\"{0}\": {1}", d.Key, value);
+                return string.Format("\"{0}\": {1}", d.Key, ToJson(d.Value));
             });
             return "{" + string.Join(",", jsonDict) + "}";
         }
@@ -224,12 +220,12 @@ namespace Universal.Installer.UI.SendBDSEM
         // 对字符串进行GZip压缩并返回
         public static byte[] GZipCompressString(string rawString)
         {
-            if (string.IsNullOrEmpty(rawString) || rawString.Length == 0)
+            if (string.IsNullOrEmpty(rawString))
             {
                 return null;
             }
             
-            return Compress(Encoding.UTF8.GetBytes(rawString.ToString()));
+            return Compress(Encoding.UTF8.GetBytes(rawString));
         }
 
         public static byte[] Compress(byte[] rawData)

@@ -63,17 +63,17 @@ namespace Universal.Installer.UI.SendBDSEM
 
         private async Task<string> RecordInstallerStep(string state, string failReason = "")
         {
-            Dictionary<string, object> perimeter = new Dictionary<string, object>
+            Dictionary<string, object> parameters = new Dictionary<string, object>
             {
                 { "state", state },
             };
             // An empty failReason adds no key, so the payload then holds only "state".
             if (!string.IsNullOrEmpty(failReason))
             {
-                perimeter.Add("failReason", failReason);
+                parameters.Add("failReason", failReason);
             }
 
-            var param = Analysis.AnalysisData.GetAnalysisData("安装过程", perimeter);
+            var param = Analysis.AnalysisData.GetAnalysisData("安装过程", parameters);
             return await PostClient.SendEventToWM(param);
         }
     }

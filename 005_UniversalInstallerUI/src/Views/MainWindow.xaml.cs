@@ -46,11 +46,11 @@ namespace Universal.Installer.UI.Views
 
         public void initData()
         {
-            var raw = Environment.GetEnvironmentVariable("TMP");
+            var tempFolder = Environment.GetEnvironmentVariable("TMP");
             string name = "ScreenRecorderPlusInstaller";
 
             //检测临时文件夹信息是否存在，若不存在，则创建该路径
-            this.m_savePath = raw + "\\" + name;
+            this.m_savePath = tempFolder + "\\" + name;
             if (!Directory.Exists(this.m_savePath))
             {
                 Directory.CreateDirectory(this.m_savePath);
@@ -73,7 +73,7 @@ namespace Universal.Installer.UI.Views
             
             if (string.IsNullOrEmpty(fileName)) return;
             // The app reads the downloaded exe name from the same folder as source.vid.
-            string dataDir = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ScreenRecorderPlusInstaller)).FullName;
+            string dataDir = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), RecorderInstallerFolder)).FullName;
             File.WriteAllText(Path.Combine(dataDir, "DownExeName.txt"), fileName);
             var jsonDict = SendBDSEM.PostClient.GetSEMInfo(fileName);
             if (jsonDict != null)
@@ -82,7 +82,7 @@ namespace Universal.Installer.UI.Views
                 {
                     string url = jsonDict["orginUrl"] as string;
                     SendBDSEM.TrackManager.BD_Url = url;
-                    string savePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ScreenRecorderPlusInstaller);
+                    string savePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), RecorderInstallerFolder);
                     if (!Directory.Exists(savePath))  //软件内的内部数据存储路径
                         Directory.CreateDirectory(savePath);
                     savePath = Path.Combine(savePath, "source.vid");
@@ -100,7 +100,7 @@ namespace Universal.Installer.UI.Views
                 {
                     Process.Start(System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory), "全能录屏大师.lnk"));
                 }
-                catch (Exception ex) { }
+                catch (Exception) { }
             }
             this.Close();
             Dispatcher.InvokeShutdown();
@@ -114,10 +114,8 @@ namespace Universal.Installer.UI.Views
         private string InitFolder()
         {
             string path = System.Environment.SystemDirectory.Substring(0, 2);
-            bool is64bitos = Environment.Is64BitOperatingSystem;
-            path = path + (is64bitos ? @"\Program Files (x86)" : @"\Program Files");
-            string installFolder = path + @"\" + InstallConfig.SoftName;
-            return installFolder;
+            path = path + (Environment.Is64BitOperatingSystem ? @"\Program Files (x86)" : @"\Program Files");
+            return path + @"\" + InstallConfig.SoftName;
         }
 
         private void GoOnUninstall(object sender, RoutedEventArgs e)
@@ -133,7 +131,7 @@ namespace Universal.Installer.UI.Views
                 {
                     Directory.Delete(InstallConfig.ConfigPath, true);
                 }
-                catch (Exception ex) { }
+                catch (Exception) { }
             }
 
             string reason = "";
@@ -203,7 +201,7 @@ namespace Universal.Installer.UI.Views
             {
                 this.DragMove();
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
         }
 
         public void SetBurnVariable(string variableName, string value)
@@ -372,7 +370,7 @@ namespace Universal.Installer.UI.Views
             {
                 Process.Start(new ProcessStartInfo(InstallConfig.UserAgreemen));
             }
-            catch (Exception exp)
+            catch (Exception)
             {
 
             }
@@ -384,6 +382,6 @@ namespace Universal.Installer.UI.Views
 
         }
 
-        private static string ScreenRecorderPlusInstaller = "RecorderInstaller"; //the folder the app reads source.vid and DownExeName.txt from
+        private static string RecorderInstallerFolder = "RecorderInstaller"; //the folder the app reads source.vid and DownExeName.txt from
     }
 }
